@@ -1,0 +1,8 @@
+namespace PrinterCountersListener
+{
+    public class Host
+    {
+        public string HostName { get; set; }
+        public string HostIPaddress { get; set; }
+    }
+}

@@ -10,9 +10,25 @@ namespace lorreVex
     /// </summary>
     public class FileStatus
     {
+        /// <summary>
+        /// Answers whether the file exists; with create, a missing file is made empty, its folder
+        /// too, and the answer is true.
+        /// </summary>
         public static bool IsExist(string file, bool create)
         {
-            return false;
+            if (File.Exists(file) || !create)
+            {
+                return File.Exists(file);
+            }
+
+            string dir = Path.GetDirectoryName(file);
+            if (!string.IsNullOrEmpty(dir))
+            {
+                Directory.CreateDirectory(dir);
+            }
+
+            File.Create(file).Close();
+            return true;
         }
         
         /// <summary>

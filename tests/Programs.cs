@@ -24,15 +24,39 @@ namespace Tests
             return dir;
         }
 
-        /// <summary>A new temporary folder holding a copy of every file of bin/.</summary>
+        /// <summary>A new temporary folder holding a copy of the programs and libraries of bin/.</summary>
         public static string CopyOfBin()
         {
             string dir = TempFolder();
             foreach (string file in Directory.GetFiles(Bin))
             {
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+                if (".exe.dll.config".Contains(Path.GetExtension(file)))
+                {
+                    File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+                }
             }
             return dir;
+        }
+
+        /// <summary>
+        /// Runs code in a new application domain whose folder is dir, a copy of bin/ (the test
+        /// assemblies are added to it), as a program started from there: its static state is new
+        /// and BaseDirectory is dir. Values go in and out through GetData and SetData.
+        /// </summary>
+        public static AppDomain InProgramFolder(string dir, CrossAppDomainDelegate code, params string[] data)
+        {
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+            {
+                string copy = Path.Combine(dir, Path.GetFileName(file));
+                if (!File.Exists(copy)) File.Copy(file, copy);
+            }
+            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = dir });
+            for (int i = 0; i + 1 < data.Length; i += 2)
+            {
+                domain.SetData(data[i], data[i + 1]);
+            }
+            domain.DoCallBack(code);
+            return domain;
         }
 
         public static string TempFolder()

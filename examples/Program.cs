@@ -16,8 +16,9 @@ namespace Examples
                 case "log": LogExample.Run(args); return 0;
                 case "pcbl": PcblExample.Run(args); return 0;
                 case "part": PartExample.Run(args); return 0;
+                case "translate": TranslateExample.Run(args); return 0;
                 default:
-                    Console.WriteLine("Examples.exe secure|log|pcbl|part [ARGS]");
+                    Console.WriteLine("Examples.exe secure|log|pcbl|part|translate [ARGS]");
                     return 1;
             }
         }

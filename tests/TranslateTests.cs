@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using bguardMUI;
+using Microsoft.Win32;
+using Mono.Data.Sqlite;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// bguardMUI's Translate over a SQLite file made from 001_bguardMUI/Settings.sql, its connection
+    /// string in the registry (HKLM, global: one collection; what the tests write goes afterwards).
+    /// </summary>
+    [Collection("Registry")]
+    public class TranslateTests : IDisposable
+    {
+        private const string Bguard = @"SOFTWARE\bguard", Sentinel = @"SOFTWARE\Sentinel";
+        private readonly string connection;
+        private readonly Translate translate = new Translate();
+
+        public TranslateTests()
+        {
+            string db = Programs.TempFolder() + "bguard.db";
+            using (var c = new SqliteConnection("Data Source=" + db))
+            {
+                c.Open();
+                new SqliteCommand(File.ReadAllText(Path.Combine(Programs.Root, "001_bguardMUI", "Settings.sql")), c).ExecuteNonQuery();
+            }
+            connection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + db;
+        }
+
+        public void Dispose()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(Bguard, false);
+            Registry.LocalMachine.DeleteSubKeyTree(Sentinel, false);
+        }
+
+        private static void SetConnection(string key, string value)
+        {
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key + @"\Settings"))
+            {
+                if (value != null) k.SetValue("DbConnectionString", value);
+            }
+        }
+
+        [Fact]
+        public void LanguageAndCurrencyAreSetAndReadBackFromTheSettingsTable()
+        {
+            SetConnection(Bguard, connection);
+            Assert.Equal(connection, translate.ConnectionString);
+            Assert.Equal("en-US", translate.GetLanguage());
+            Assert.Equal("EUR", translate.GetCurrency());
+
+            translate.SetLanguage(2);
+            Assert.Equal("fr-FR", translate.GetLanguage());
+            Assert.Equal("fr-FR", translate.GetLanguageAndIDLang(out int id));
+            Assert.Equal(2, id);
+
+            translate.SetCurrency(translate.GetCurrencyCode(translate.allCurrencies[17]));
+            Assert.Equal("KUN", translate.GetCurrency());
+        }
+
+        [Fact]
+        public void LanguageIdOutOfRangeGivesEnUs()
+        {
+            SetConnection(Bguard, connection);
+            translate.SetLanguage(translate.allLanguages.Length);
+            Assert.Equal("en-US", translate.GetLanguage());
+            Assert.Equal("en-US", translate.GetLanguageAndIDLang(out _));
+        }
+
+        [Fact]
+        public void ConnectionStringFallsBackToSentinelOnlyWhenTheBguardKeyIsMissing()
+        {
+            SetConnection(Sentinel, connection);
+            Assert.Equal(connection, translate.ConnectionString);
+            translate.SetLanguage(1);
+            Assert.Equal("de-DE", translate.GetLanguage());
+
+            SetConnection(Bguard, null);
+            Assert.Equal("", translate.ConnectionString);
+            Assert.Equal("en-US", translate.GetLanguage());
+        }
+
+        [Fact]
+        public void OnlyTheEnUsResourceHoldsMailError()
+        {
+            Assert.True(translate.TestResxConnection(translate.GetDefaultResource()));
+            SetConnection(Bguard, connection);
+            Assert.True(translate.TestResxConnection(translate.GetResourceFile()));
+            translate.SetLanguage(1);
+            Assert.False(translate.TestResxConnection(translate.GetResourceFile()));
+        }
+    }
+}

@@ -59,6 +59,18 @@ namespace Tests
             return domain;
         }
 
+        /// <summary>A new SQLite file in a temporary folder, made from a schema file of the repository.</summary>
+        public static string SqliteFile(string schema)
+        {
+            string db = TempFolder() + "data.db";
+            using (var c = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + db))
+            {
+                c.Open();
+                new Mono.Data.Sqlite.SqliteCommand(File.ReadAllText(Path.Combine(Root, schema)), c).ExecuteNonQuery();
+            }
+            return db;
+        }
+
         public static string TempFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "backend-" + Guid.NewGuid().ToString("N"));

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using bguardMUI;
 using Microsoft.Win32;
-using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Tests
@@ -20,13 +18,7 @@ namespace Tests
 
         public TranslateTests()
         {
-            string db = Programs.TempFolder() + "bguard.db";
-            using (var c = new SqliteConnection("Data Source=" + db))
-            {
-                c.Open();
-                new SqliteCommand(File.ReadAllText(Path.Combine(Programs.Root, "001_bguardMUI", "Settings.sql")), c).ExecuteNonQuery();
-            }
-            connection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + db;
+            connection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Programs.SqliteFile("001_bguardMUI/Settings.sql");
         }
 
         public void Dispose()

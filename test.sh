@@ -7,6 +7,7 @@ need=()
 command -v mono >/dev/null || need+=(mono-complete)
 [ -f /usr/lib/mono/4.5/Mono.Data.Sqlite.dll ] || need+=(libmono-sqlite4.0-cil)
 command -v openssl >/dev/null || need+=(openssl)
+[ -x /usr/sbin/snmpd ] || need+=(snmpd)
 if [ ${#need[@]} -gt 0 ]; then
   sudo=""; [ "$(id -u)" = 0 ] || sudo=sudo
   $sudo apt-get update

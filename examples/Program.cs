@@ -17,8 +17,9 @@ namespace Examples
                 case "pcbl": PcblExample.Run(args); return 0;
                 case "part": PartExample.Run(args); return 0;
                 case "translate": TranslateExample.Run(args); return 0;
+                case "prtstatus": PrtStatusExample.Run(args); return 0;
                 default:
-                    Console.WriteLine("Examples.exe secure|log|pcbl|part|translate [ARGS]");
+                    Console.WriteLine("Examples.exe secure|log|pcbl|part|translate|prtstatus [ARGS]");
                     return 1;
             }
         }

@@ -244,6 +244,23 @@ namespace PrtStatusDll.Printers
     }
 
     /// <summary>
+    /// PrtConsoleColorTC ::= TEXTUAL-CONVENTION
+    /// </summary>
+    public enum ConsoleColor
+    {
+        other = 1,
+        unknown = 2,
+        white = 3,
+        red = 4,
+        green = 5,
+        blue = 6,
+        cyan = 7,
+        magenta = 8,
+        yellow = 9,
+        orange = 10
+    }
+
+    /// <summary>
     /// Database operation
     /// </summary>
     public enum DatabaseOperation

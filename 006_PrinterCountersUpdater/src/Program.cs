@@ -204,7 +204,7 @@ namespace PrinterCountersUpdater
 
                 foreach (string file in Directory.GetFiles(origVerLoc, "*.*", System.IO.SearchOption.AllDirectories))
                 {
-                    KillProc(file.Substring(file.LastIndexOf("\\") + 1));
+                    KillProc(Path.GetFileName(file));
                     File.Copy(file, file.Replace(origVerLoc, PrinterCountersRoot), true);
                 }
                 return true;
@@ -232,9 +232,9 @@ namespace PrinterCountersUpdater
                         if (File.Exists(file.Replace(path, PrinterCountersRoot)))
                         {
                             string origVerLoc1 = file.Replace(path, origVerLoc);
-                            if (!Directory.Exists(origVerLoc1.Substring(0, origVerLoc1.LastIndexOf("\\") + 1)))
+                            if (!Directory.Exists(Path.GetDirectoryName(origVerLoc1)))
                             {
-                                Directory.CreateDirectory(origVerLoc1.Substring(0, origVerLoc1.LastIndexOf("\\") + 1));
+                                Directory.CreateDirectory(Path.GetDirectoryName(origVerLoc1));
                             }
                             try
                             {
@@ -246,13 +246,13 @@ namespace PrinterCountersUpdater
                             }
                         }
                         //killProc
-                        KillProc(file.Substring(file.LastIndexOf("\\") + 1));
+                        KillProc(Path.GetFileName(file));
 
                         //copy the new version
                         string fileLocNew = file.Replace(path, PrinterCountersRoot);
-                        if (!Directory.Exists(fileLocNew.Substring(0, fileLocNew.LastIndexOf("\\") + 1)))
+                        if (!Directory.Exists(Path.GetDirectoryName(fileLocNew)))
                         {
-                            Directory.CreateDirectory(fileLocNew.Substring(0, fileLocNew.LastIndexOf("\\") + 1));
+                            Directory.CreateDirectory(Path.GetDirectoryName(fileLocNew));
                         }
                         try
                         {

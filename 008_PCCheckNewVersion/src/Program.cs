@@ -136,7 +136,7 @@ namespace PCCheckNewVersion
                     "*" + sExtention + ".*", SearchOption.TopDirectoryOnly))
                 {
                     tempVF = new VerFile();
-                    string FName = fileName.Substring(fileName.LastIndexOf('\\') + 1);
+                    string FName = Path.GetFileName(fileName);
                     string FNameExt = fileName.Substring(fileName.LastIndexOf('.'));
                     // The marker is cut at its last occurrence, ignoring case, and the extension
                     // is kept. For example, "Tool_newver.dll" becomes "Tool.dll".

@@ -1,4 +1,4 @@
-namespace PrinterCountersListener
+namespace PrinterCountersListener.SRVHosts
 {
     public class Host
     {

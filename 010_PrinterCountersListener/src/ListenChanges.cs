@@ -101,7 +101,7 @@ namespace PrinterCountersListener
                         else
                         {
                             var printerIP = Program.GetPrinterIPByMac(obj.Key);
-                            string tstCounters = Program.GetPrinterCounterByIP(printerIP);
+                            bool tstCounters = Program.GetPrinterCounterByIP(printerIP);
                             List<string> _printers = new List<string>();
                             _printers.Add(obj.Key);
                             // The entry for this MAC is cleared before the refresh runs, so a

@@ -225,7 +225,7 @@ namespace PrinterCountersListener
                 try
                 {
                     APClntWS = new SRVHosts.Hosts();
-                    APClntWS.Url = "http://203.0.113.10/PrinterCountersWS/hosts.asmx";
+                    APClntWS.Url = Address("HostsURL", "http://203.0.113.10/PrinterCountersWS/hosts.asmx");
                     SRVHosts.Host[] hostsList = APClntWS.GetHosts();
                     IniFile hostsInifile = new IniFile(sExePath + "Hosts.ini");
                     // Hosts are written 1-based after the count. Two hosts give nNumOfHosts=2,
@@ -515,7 +515,7 @@ namespace PrinterCountersListener
                 // The MAC list travels in the query string as a JSON array, for example ["A","B"].
                 string sPost = Newtonsoft.Json.JsonConvert.SerializeObject(macs);
 
-                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create("https://counters-functions.example/DeleteRefreshPrinters?SiteKey=" + SitKey + "&MacArr=" + sPost);
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(Address("FunctionsURL", "https://counters-functions.example/") + "DeleteRefreshPrinters?SiteKey=" + SitKey + "&MacArr=" + sPost);
                 // The proxy is used only when ProxyINF/Checked is exactly "1". A non-numeric Port
                 // throws, and the request is then skipped through the catch below.
                 if (Cfginifile.ReadValue("ProxyINF", "Checked") == "1")
@@ -674,6 +674,15 @@ namespace PrinterCountersListener
             { }
 
             return connection;
+        }
+
+        /// <summary>
+        /// The address that EpsConfig.ini [Settings] holds under key, or the code's address when it is empty.
+        /// </summary>
+        public static string Address(string key, string address)
+        {
+            string sAddress = Cfginifile.ReadValue("Settings", key);
+            return sAddress.Length > 0 ? sAddress : address;
         }
 
         public static string GetConnection()
@@ -998,7 +1007,7 @@ namespace PrinterCountersListener
                 {
                     var firebase = new Firebase.FirebaseClient
                     (
-                      "https://counters-db.example/"
+                      Address("FirebaseURL", "https://counters-db.example/")
                     );
                     // Two feeds are followed: RefreshPrinter/<key> carries bool values and
                     // UpdateClient/<key> carries strings. SiteKey and TableName are set before
@@ -1017,7 +1026,7 @@ namespace PrinterCountersListener
 
                     var firebase2 = new Firebase.FirebaseClient
                      (
-                        "https://counters-db.example/"
+                        Address("FirebaseURL", "https://counters-db.example/")
                      );
                     var tableUpdateClient = new ListenChanges<string>();
                     AddToLog("Listen to Path: UpdateClient/" + siteKey);
@@ -1072,7 +1081,7 @@ namespace PrinterCountersListener
             AddToLog("CheckUncekckServerAlive");
             try
             {
-                string URL = "https://counters-functions.example/" + CheckServer + "?SiteKey=" + SitKey;
+                string URL = Address("FunctionsURL", "https://counters-functions.example/") + CheckServer + "?SiteKey=" + SitKey;
                 AddToLog(URL);
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(URL);
 

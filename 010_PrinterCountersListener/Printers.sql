@@ -1,0 +1,1 @@
+CREATE TABLE Printers (IpAddress TEXT, MacAddress TEXT);

@@ -71,9 +71,22 @@ namespace Tests
             return db;
         }
 
-        public static string TempFolder()
+        /// <summary>One folder for the temporary folders of a test run, removed when the run ends.</summary>
+        private static readonly string RunFolder = NewRunFolder();
+
+        private static string NewRunFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "backend-" + Guid.NewGuid().ToString("N"));
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) =>
+            {
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            };
+            return dir;
+        }
+
+        public static string TempFolder()
+        {
+            string dir = Path.Combine(RunFolder, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir + "/";
         }

@@ -148,10 +148,7 @@ namespace Tests
         [Fact]
         public void RefreshOfAllPrintersEndsLeftoverPrintersInfoAndRunsTheRefresh()
         {
-            string leftover = Programs.TempFolder() + "PrintersInfo";
-            File.Copy("/bin/sleep", leftover);
-            Process.Start("chmod", "+x " + leftover).WaitForExit();
-            using (Process running = Process.Start(leftover, "60"))
+            using (Process running = Programs.StartNamed(Programs.TempFolder(), "PrintersInfo"))
             {
                 Assert.Equal("Ready", Send("RefreshPrinter ALL true"));
                 Assert.True(running.WaitForExit(5000));

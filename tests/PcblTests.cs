@@ -37,10 +37,8 @@ namespace Tests
         public void KillProcEndsEveryProcessOfTheName()
         {
             string log = UseTempLog();
-            string sleeper = Programs.TempFolder() + "pcblsleeper";
-            File.Copy("/bin/sleep", sleeper);
-            Process.Start("chmod", "+x " + sleeper).WaitForExit();
-            Process first = Process.Start(sleeper, "60"), second = Process.Start(sleeper, "60");
+            string folder = Programs.TempFolder();
+            Process first = Programs.StartNamed(folder, "pcblsleeper"), second = Programs.StartNamed(folder, "pcblsleeper");
 
             Assert.True(GlobalFunctions.KillProc("pcblsleeper.EXE"));
             Assert.True(first.WaitForExit(5000) && second.WaitForExit(5000));

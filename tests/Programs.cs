@@ -121,6 +121,17 @@ namespace Tests
         }
 
         /// <summary>
+        /// Starts a native process of the given name in dir (a copy of sleep, for two minutes): the
+        /// product's processes are found by name, and Mono names its managed programs mono-sgen.
+        /// </summary>
+        public static Process StartNamed(string dir, string name)
+        {
+            string file = dir + name;
+            if (!File.Exists(file)) File.Copy("/bin/sleep", file);
+            return Process.Start(file, "120");
+        }
+
+        /// <summary>
         /// Starts a stand-in server of stubs/ on a free port and waits for its first line.
         /// </summary>
         public static Process StartServer(string script, string args, out int port)

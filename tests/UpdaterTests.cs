@@ -97,9 +97,7 @@ namespace Tests
         {
             File.WriteAllText(Service, "StopPending");
             MakeZip("A.dll");
-            // A process named as the product's PrinterCounters (Mono names its managed programs mono-sgen).
-            File.Copy("/bin/sleep", dir + "PrinterCounters");
-            using (Process product = Process.Start(dir + "PrinterCounters", "120"))
+            using (Process product = Programs.StartNamed(dir, "PrinterCounters"))
             {
                 try
                 {

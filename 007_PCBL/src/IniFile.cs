@@ -22,9 +22,10 @@ public class IniFile
         foreach (string raw in File.ReadAllLines(path))
         {
             string line = raw.Trim();
-            if (line.StartsWith("[") && line.EndsWith("]"))
+            string name = SectionOf(line);
+            if (name != null)
             {
-                current = line.Substring(1, line.Length - 2).Trim();
+                current = name;
             }
             else if (Same(current, section) && Same(KeyOf(line), key))
             {
@@ -42,10 +43,11 @@ public class IniFile
         for (int i = 0; i < lines.Count; i++)
         {
             string line = lines[i].Trim();
-            if (line.StartsWith("[") && line.EndsWith("]"))
+            string name = SectionOf(line);
+            if (name != null)
             {
                 if (inSection) break;
-                inSection = Same(line.Substring(1, line.Length - 2).Trim(), section);
+                inSection = Same(name, section);
                 if (inSection) insertAt = i + 1;
             }
             else if (inSection && Same(KeyOf(line), key))
@@ -66,6 +68,11 @@ public class IniFile
         }
         lines.Insert(insertAt, key + "=" + value);
         File.WriteAllLines(path, lines);
+    }
+
+    private static string SectionOf(string line)
+    {
+        return line.StartsWith("[") && line.EndsWith("]") ? line.Substring(1, line.Length - 2).Trim() : null;
     }
 
     private static string KeyOf(string line)

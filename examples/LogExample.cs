@@ -4,7 +4,7 @@ using lorreVex;
 
 namespace Examples
 {
-    /// <summary>log [FILE]: a Log to a file (the path needs a folder part, "Log\\example.log").</summary>
+    /// <summary>log [FILE]: a Log to the console, and to a file when the path has a folder part ("Log\\example.log").</summary>
     static class LogExample
     {
         public static void Run(string[] args)
@@ -15,6 +15,7 @@ namespace Examples
             log.Write(Severity.INFO, "A line for the file");
             log.Write(Severity.WARNING, "A warning for the file");
             log.AppEnd();
+            if (!File.Exists(file)) return;
             Console.WriteLine("--- " + file + ":");
             Console.Write(File.ReadAllText(file));
         }

@@ -270,6 +270,9 @@ namespace Tests
 
             WriteConfig(url, "Data Source=" + dir + "missing.db");
             Assert.Equal(",,", Programs.InProgramFolder(dir, find).GetData("ips"));
+
+            WriteConfig(url, "");
+            Assert.Equal(",,", Programs.InProgramFolder(dir, find).GetData("ips"));
         }
     }
 }

@@ -25,10 +25,12 @@ namespace System.Data.OleDb
 
         public OleDbConnection(string connectionString)
         {
+            // Without a Data Source the connection is made and fails at Open, as OLE DB's does.
             var parts = new DbConnectionStringBuilder { ConnectionString = connectionString };
+            parts.TryGetValue("Data Source", out object source);
             Sqlite = new SqliteConnection(new SqliteConnectionStringBuilder
             {
-                DataSource = (string)parts["Data Source"],
+                DataSource = (string)source ?? "",
                 FailIfMissing = true,
             }.ConnectionString);
         }

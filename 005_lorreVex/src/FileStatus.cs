@@ -16,9 +16,10 @@ namespace lorreVex
         /// </summary>
         public static bool IsExist(string file, bool create)
         {
-            if (File.Exists(file) || !create)
+            bool exists = File.Exists(file);
+            if (exists || !create)
             {
-                return File.Exists(file);
+                return exists;
             }
 
             string dir = Path.GetDirectoryName(file);

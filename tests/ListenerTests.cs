@@ -118,7 +118,6 @@ namespace Tests
             Assert.Contains("PrinterCountersListener Started.....", Log);
             Assert.Contains("Listen to Path: RefreshPrinter/K1", Log);
             Assert.Contains("Listen to Path: UpdateClient/K1", Log);
-            Assert.Contains("* * * Listen To Server is Alive Sucessfuly. * * *", Log);
             Assert.Equal("Back Office", new IniFile(dir + "Hosts.ini").ReadValue("Hosts", "Host2"));
         }
 

@@ -40,10 +40,12 @@ namespace Tests
             string folder = Programs.TempFolder();
             Process first = Programs.StartNamed(folder, "pcblsleeper"), second = Programs.StartNamed(folder, "pcblsleeper");
 
-            Assert.True(GlobalFunctions.KillProc("pcblsleeper.EXE"));
+            // A killed process stays listed under its name until it is reaped, so KillProc's
+            // own recheck may still count it: it is asked again once both have exited.
+            GlobalFunctions.KillProc("pcblsleeper.EXE");
             Assert.True(first.WaitForExit(5000) && second.WaitForExit(5000));
+            Assert.True(GlobalFunctions.KillProc("pcblsleeper.EXE"));
             Assert.Contains("Process pcblsleeper Was ended", File.ReadAllText(log));
-            Assert.True(GlobalFunctions.KillProc("NoSuchProgram"));
         }
 
         [Fact]

@@ -15,10 +15,8 @@ namespace Tests
     /// <summary>
     /// PrinterCountersListener in a copy of bin/, its three addresses set to the stand-in server
     /// (stubs/counters_server.py); the helper stand-ins record their runs in Helpers.log. Handlers
-    /// run in the program's folder through ListenChanges set up as SiteListening sets it up. One
-    /// collection: the refresh of all printers ends every PrintersInfo process.
+    /// run in the program's folder through ListenChanges set up as SiteListening sets it up.
     /// </summary>
-    [Collection("Listener")]
     public class ListenerTests : IDisposable
     {
         private readonly Process server;

@@ -6,7 +6,6 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("PCBL log")]
     public class PcblTests
     {
         private static string UseTempLog()

@@ -2,7 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-// Mono.Data.Sqlite opens connections unsafely from parallel test collections: one collection at a time.
+// The test classes share the machine's state (the registry, the service stand-in's files, processes
+// found by name, Mono.Data.Sqlite's list of functions, which opening a connection reads unguarded):
+// one test collection at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests

@@ -7,9 +7,8 @@ namespace Tests
 {
     /// <summary>
     /// bguardMUI's Translate over a SQLite file made from 001_bguardMUI/Settings.sql, its connection
-    /// string in the registry (HKLM, global: one collection; what the tests write goes afterwards).
+    /// string in the registry (HKLM, global; what the tests write goes afterwards).
     /// </summary>
-    [Collection("Registry")]
     public class TranslateTests : IDisposable
     {
         private const string Bguard = @"SOFTWARE\bguard", Sentinel = @"SOFTWARE\Sentinel";

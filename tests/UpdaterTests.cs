@@ -9,10 +9,9 @@ namespace Tests
 {
     /// <summary>
     /// PrinterCountersUpdater and PCCheckNewVersion, each on a copy of bin/, against the "Printer
-    /// Counters" service of the service manager stand-in (one state file for the machine: one
-    /// collection; the file goes afterwards).
+    /// Counters" service of the service manager stand-in (one state file for the machine; the
+    /// file goes afterwards).
     /// </summary>
-    [Collection("Service")]
     public class UpdaterTests : IDisposable
     {
         private const string Service = "/tmp/services/Printer Counters";

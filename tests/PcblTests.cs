@@ -39,12 +39,11 @@ namespace Tests
             string folder = Programs.TempFolder();
             Process first = Programs.StartNamed(folder, "pcblsleeper"), second = Programs.StartNamed(folder, "pcblsleeper");
 
-            // A killed process stays listed under its name until it is reaped, so KillProc's
-            // own recheck may still count it: it is asked again once both have exited.
-            GlobalFunctions.KillProc("pcblsleeper.EXE");
-            Assert.True(first.WaitForExit(5000) && second.WaitForExit(5000));
             Assert.True(GlobalFunctions.KillProc("pcblsleeper.EXE"));
+            Assert.True(first.WaitForExit(5000) && second.WaitForExit(5000));
             Assert.Contains("Process pcblsleeper Was ended", File.ReadAllText(log));
+            // taskkill of the system folder follows each kill, with the image name as its argument.
+            Assert.Matches(@"(?m)^\S+ \S+ /F /IM pcblsleeper\.exe$", File.ReadAllText(log));
         }
 
         [Fact]

@@ -46,6 +46,8 @@ namespace Tests
             Assert.Equal("fr-FR", translate.GetLanguage());
             Assert.Equal("fr-FR", translate.GetLanguageAndIDLang(out int id));
             Assert.Equal(2, id);
+            translate.SetLanguage(Array.IndexOf(translate.allLanguages, "Hebrew"));
+            Assert.Equal("he-IL", translate.GetLanguage());
 
             translate.SetCurrency(translate.GetCurrencyCode(translate.allCurrencies[17]));
             Assert.Equal("KUN", translate.GetCurrency());
@@ -61,7 +63,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ConnectionStringFallsBackToSentinelOnlyWhenTheBguardKeyIsMissing()
+        public void ConnectionStringFallsBackToSentinelWhenTheBguardKeyOrItsValueIsMissing()
         {
             SetConnection(Sentinel, connection);
             Assert.Equal(connection, translate.ConnectionString);
@@ -69,7 +71,8 @@ namespace Tests
             Assert.Equal("de-DE", translate.GetLanguage());
 
             SetConnection(Bguard, null);
-            Assert.Equal("", translate.ConnectionString);
+            Assert.Equal(connection, translate.ConnectionString);
+            SetConnection(Bguard, "Data Source=/nonexistent/bguard.db");
             Assert.Equal("en-US", translate.GetLanguage());
         }
 

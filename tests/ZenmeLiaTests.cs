@@ -36,6 +36,10 @@ namespace Tests
             Programs.Run(dir, "zenmeLia.exe");
             Assert.Equal(0L, Scalar(db, "SELECT COUNT(*) FROM sqlite_master WHERE name='Other'"));
             Assert.Contains("Cannot Convert NumOfTables= two", File.ReadAllText(dir + "Log/zenmeLia.log"));
+
+            // A database that cannot be opened: each table's creation fails, and the start ends.
+            File.WriteAllText(dir + "zenmeLia.ini", "[Settings]\nConnectionString=Data Source=/nonexistent/zenmeLia.db\nNumberOfTables=1\n[Table1]\nTableName=Other\nNumOfFields=1\nField1=[A] TEXT\n");
+            Assert.Contains("Exception Database is not open", Programs.Run(dir, "zenmeLia.exe"));
         }
 
         [Fact]

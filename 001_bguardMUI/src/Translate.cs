@@ -35,16 +35,15 @@ namespace bguardMUI
                 {
                     rkRegistry = Registry.LocalMachine;
                     rkRegistry = rkRegistry.OpenSubKey(@"SOFTWARE\bguard\Settings", false);
-                    connString = rkRegistry.GetValue("DbConnectionString").ToString();
+                    connString = rkRegistry.GetValue("DbConnectionString", "").ToString();
                     rkRegistry.Close();
                 }
                 catch (Exception)
                 {
                 }
-                // The fallback key is tried only when rkRegistry is still null. That happens when
-                // the first OpenSubKey returns null and GetValue then throws. If the first key
-                // exists but lacks DbConnectionString, the fallback is skipped and "" is returned.
-                if (rkRegistry == null)
+                // The fallback key is tried when the first key is missing or lacks
+                // DbConnectionString.
+                if (connString == "")
                 {
                     try
                     {
@@ -89,8 +88,8 @@ namespace bguardMUI
                 case "Romanian": langCode = "ro-RO"; break;
                 case "Slovakian": langCode = "sk-SK"; break;
                 case "Russian": langCode = "ru-RU"; break;
-                // Any name without a case, including "Hebrew" from allLanguages, maps to "en-US"
-                // here.
+                case "Hebrew": langCode = "he-IL"; break;
+                // Any name without a case maps to "en-US" here.
                 default: langCode = "en-US"; break;
             }
             return langCode;
@@ -112,11 +111,11 @@ namespace bguardMUI
                 {
                     return ConnectionString;
                 }
-                OleDbConnection conn = new OleDbConnection(ConnectionString);
+                using OleDbConnection conn = new OleDbConnection(ConnectionString);
                 conn.Open();
                 OleDbCommand cmd = conn.CreateCommand();
                 cmd.CommandText = "SELECT Settings.[Value] FROM [Settings] WHERE [Setting] = 'DisplayLanguage'";
-                OleDbDataReader reader = cmd.ExecuteReader();
+                using OleDbDataReader reader = cmd.ExecuteReader();
                 // If several rows match, the last one read wins. If none match, nLanguage stays 0,
                 // which is English.
                 while (reader.Read())
@@ -155,11 +154,11 @@ namespace bguardMUI
                 {
                     return ConnectionString;
                 }
-                OleDbConnection conn = new OleDbConnection(ConnectionString);
+                using OleDbConnection conn = new OleDbConnection(ConnectionString);
                 conn.Open();
                 OleDbCommand cmd = conn.CreateCommand();
                 cmd.CommandText = "SELECT Settings.[Value] FROM [Settings] WHERE [Setting] = 'DisplayLanguage'";
-                OleDbDataReader reader = cmd.ExecuteReader();
+                using OleDbDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
                     nLanguage = int.Parse(reader["Value"].ToString());
@@ -187,7 +186,7 @@ namespace bguardMUI
         /// <param name="languageId">The language you wish to set</param>
         public void SetLanguage(int languageId)
         {
-            OleDbConnection conn = new OleDbConnection(ConnectionString);
+            using OleDbConnection conn = new OleDbConnection(ConnectionString);
             conn.Open();
             OleDbCommand cmd = conn.CreateCommand();
             cmd.CommandText = "UPDATE [Settings] SET [Value] = ? WHERE [Setting] = 'DisplayLanguage'";
@@ -206,11 +205,11 @@ namespace bguardMUI
             // This returns "" when no Currency row exists. Connection and query errors are not
             // caught here.
             string retvalue = "";
-            OleDbConnection conn = new OleDbConnection(ConnectionString);
+            using OleDbConnection conn = new OleDbConnection(ConnectionString);
             conn.Open();
             OleDbCommand cmd = conn.CreateCommand();
             cmd.CommandText = "SELECT Settings.[Value] FROM [Settings] WHERE [Setting] = 'Currency'";
-            OleDbDataReader reader = cmd.ExecuteReader();
+            using OleDbDataReader reader = cmd.ExecuteReader();
             while (reader.Read())
             {
                 retvalue = reader["Value"].ToString();
@@ -226,7 +225,7 @@ namespace bguardMUI
         /// <param name="currencyCode">The currency we want to set</param>
         public void SetCurrency(string currencyCode)
         {
-            OleDbConnection conn = new OleDbConnection(ConnectionString);
+            using OleDbConnection conn = new OleDbConnection(ConnectionString);
             conn.Open();
             OleDbCommand cmd = conn.CreateCommand();
             cmd.CommandText = "UPDATE [Settings] SET [Value] = ? WHERE [Setting] = 'Currency'";

@@ -31,7 +31,8 @@ namespace zenmeLia
                     DbConnection.State == System.Data.ConnectionState.Broken)
             {
                 DbConnection = ConnectToDataBase();
-                LogMessage(33000, "", true);
+                if (DbConnection.State == System.Data.ConnectionState.Open)
+                    LogMessage(33000, "", true);
             }
         }
 
@@ -245,7 +246,7 @@ namespace zenmeLia
                 System.Data.OleDb.OleDbCommand oleCmd1 = new System.Data.OleDb.OleDbCommand();
                 oleCmd1.Connection = DbConnection;
                 oleCmd1.CommandText = sSQLString;
-                System.Data.OleDb.OleDbDataReader oleDbdr1 = oleCmd1.ExecuteReader();
+                using System.Data.OleDb.OleDbDataReader oleDbdr1 = oleCmd1.ExecuteReader();
                 while (oleDbdr1.Read())
                 {
                     taskNames.Add(string.Format("\"{0}\"", oleDbdr1["TaskName"].ToString()));
@@ -276,7 +277,7 @@ namespace zenmeLia
                 oleCmd1.Connection = DbConnection;
                 oleCmd1.CommandText = sSQLString;
                 oleCmd1.Parameters.AddWithValue("@value", sVlaue ?? "");
-                System.Data.OleDb.OleDbDataReader oleDbdr1 = oleCmd1.ExecuteReader();
+                using System.Data.OleDb.OleDbDataReader oleDbdr1 = oleCmd1.ExecuteReader();
                 if (oleDbdr1.Read())
                 {
                     sRetValue = oleDbdr1[retFiledValue].ToString();
@@ -306,7 +307,7 @@ namespace zenmeLia
                 System.Data.OleDb.OleDbCommand oleCmd1 = new System.Data.OleDb.OleDbCommand();
                 oleCmd1.Connection = DbConnection;
                 oleCmd1.CommandText = sSQLString;
-                System.Data.OleDb.OleDbDataReader oleDbdr1 = oleCmd1.ExecuteReader();
+                using System.Data.OleDb.OleDbDataReader oleDbdr1 = oleCmd1.ExecuteReader();
                 if (oleDbdr1.Read())
                 {
                     sRetValue = oleDbdr1[retFiledValue].ToString();
@@ -614,6 +615,7 @@ namespace zenmeLia
                 iHour = DateTime.Now.Hour;
 
                 string sSQLString = "";
+                ConnectIfClosed();
                 sSQLString = string.Format("SELECT [ID] FROM [StatusToday] WHERE [Day]={0}", iDay);
                 System.Data.OleDb.OleDbDataReader dr = null;
                 System.Data.OleDb.OleDbCommand oleCmd1 = new System.Data.OleDb.OleDbCommand();

@@ -34,6 +34,7 @@ namespace lorreVex
                     if (FileStatus.IsBusy(modelName, file, 5))
                     {
                         new LogItem(modelName, Severity.WARNING, "The process cannot access the log file, it is being used by another process.").WriteLine();
+                        File.Delete(logFileTemp);
                         return false;
                     }
 
@@ -67,6 +68,7 @@ namespace lorreVex
                 catch (Exception exp)
                 {
                     new LogItem(modelName, Severity.ERROR, "ERR_Clear_Read: " + exp.Message).WriteLine();
+                    File.Delete(logFileTemp);
                     return false;
                 }
 
@@ -93,6 +95,7 @@ namespace lorreVex
                             if (FileStatus.IsBusy(modelName, file, 5))
                             {
                                 new LogItem(modelName, Severity.WARNING, "The process cannot access the log file, it is being used by another process.").WriteLine();
+                                File.Delete(logFileTemp);
                                 return false;
                             }
 
@@ -104,6 +107,7 @@ namespace lorreVex
                         catch (Exception exp)
                         {
                             new LogItem(modelName, Severity.ERROR, "ERR_Clear_Move: " + exp.Message).WriteLine();
+                            File.Delete(logFileTemp);
                             return false;
                         }
                     }
@@ -129,14 +133,16 @@ namespace lorreVex
         }
 
         /// <summary>
-        /// Instance variant used by Log before each write. It reads under the shared lock, then
-        /// replaces the file without holding it. A missing or empty file counts as success.
+        /// Instance variant used by Log before each write. It holds the shared lock from the read
+        /// until the file is replaced, so no entry is appended in between. A missing or empty file
+        /// counts as success.
         /// </summary>
         public bool Clear(ReaderWriterLockSlim readWriteLock, string modelName, string logFile, int maxRecords)
         {
             bool success = false;
             try
             {
+                readWriteLock.EnterUpgradeableReadLock();
                 if (!File.Exists(logFile))
                 {
                     return true;
@@ -165,12 +171,17 @@ namespace lorreVex
                     {
                         try
                         {
+                            readWriteLock.EnterWriteLock();
                             success = MoveFile(modelName, tempFile, logFile, 3);
                         }
                         catch (Exception exp)
                         {
                             new LogItem(modelName, Severity.ERROR, "Clear@MoveFile: " + exp.Message).WriteLine();
                             success = false;
+                        }
+                        finally
+                        {
+                            if (readWriteLock.IsWriteLockHeld) readWriteLock.ExitWriteLock();
                         }
                     }
                 }
@@ -183,6 +194,10 @@ namespace lorreVex
             {
                 new LogItem(modelName, Severity.ERROR, "Clear: " + exp.Message).WriteLine();
                 success = false;
+            }
+            finally
+            {
+                if (readWriteLock.IsUpgradeableReadLockHeld) readWriteLock.ExitUpgradeableReadLock();
             }
 
             return success;

@@ -210,13 +210,13 @@ namespace lorreVex
         }
 
         /// <summary>
-        /// The sev argument is ignored: the entry is always ERROR under the name "Console" and
-        /// never reaches the file.
+        /// The entry is written with the given severity under the name "Console" and never reaches
+        /// the file.
         /// </summary>
         public void WriteConsole(Severity sev, string msg)
         {
             msg = ValidateMessage(msg);
-            new LogItem("Console", Severity.ERROR, (msg)).WriteLine();
+            new LogItem("Console", sev, (msg)).WriteLine();
         }
 
         private string ValidateMessage(string msg)

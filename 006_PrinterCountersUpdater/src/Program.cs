@@ -43,8 +43,9 @@ namespace PrinterCountersUpdater
                     }
                     else
                     {
+                        AddToLog("Update Version is Failed");
                         if (!StartService())
-                            AddToLog("Update Version is Failed");
+                            AddToLog("faile to start service after Version update");
                         }
                 }
                 else
@@ -65,7 +66,7 @@ namespace PrinterCountersUpdater
         {
             try
             {
-                Process proc = new Process();
+                using Process proc = new Process();
                 ProcessStartInfo proc2 = new ProcessStartInfo();
                 proc2.FileName = AppDomain.CurrentDomain.BaseDirectory + exe;
                 if (arg.Trim().Length > 0) proc2.Arguments = arg;
@@ -135,7 +136,9 @@ namespace PrinterCountersUpdater
                 {
                     AddToLog("Stop process" + pName);
                     proc.Kill();
-                    RunProcess("taskkill /F /IM " + pName + ".exe", "");
+                    proc.WaitForExit(3000);
+                    RunProcess(Path.Combine(Environment.SystemDirectory, "taskkill.exe"), "/F /IM " + pName + ".exe");
+                    proc.Dispose();
                 }
                 if (Process.GetProcessesByName(pName).Length == 0)
                 {
@@ -151,7 +154,7 @@ namespace PrinterCountersUpdater
             }
             catch (Exception ex)
             {
-                RunProcess("taskkill /F /IM " + pName + ".exe", "");
+                RunProcess(Path.Combine(Environment.SystemDirectory, "taskkill.exe"), "/F /IM " + pName + ".exe");
                 AddToLog("Error at KillProc::"+ex.ToString());
                 return false;
             }
@@ -161,9 +164,9 @@ namespace PrinterCountersUpdater
         {
             try
             {
-                Process proc = new Process();
+                using Process proc = new Process();
                 ProcessStartInfo proc2 = new ProcessStartInfo();
-                proc2.FileName = AppDomain.CurrentDomain.BaseDirectory + exe;
+                proc2.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe);
                 if (arg.Trim().Length > 0) proc2.Arguments = arg;
                 AddToLog(proc2.FileName);
                 AddToLog(proc2.Arguments);
@@ -337,8 +340,8 @@ namespace PrinterCountersUpdater
             }
             catch
             {
-                sw.Close();
-                fs.Close();
+                if (sw != null) sw.Close();
+                if (fs != null) fs.Close();
             }
         }
 

@@ -29,7 +29,9 @@ namespace PCBL
                 {
                     AddToLog("Stop process" + pName);
                     p.Kill();
-                    RunProcess("taskkill /F /IM " + pName + ".exe", "");
+                    p.WaitForExit(3000);
+                    RunProcess(Path.Combine(Environment.SystemDirectory, "taskkill.exe"), "/F /IM " + pName + ".exe");
+                    p.Dispose();
                 }
                 // Rechecked after the kills, because another instance may have started meanwhile.
                 if (Process.GetProcessesByName(pName).Length == 0)
@@ -46,16 +48,16 @@ namespace PCBL
             }
             catch (Exception e)
             {
-                RunProcess("taskkill /F /IM " + pName + ".exe", "");
+                RunProcess(Path.Combine(Environment.SystemDirectory, "taskkill.exe"), "/F /IM " + pName + ".exe");
                 AddToLog("Error at KillProc::" + e.ToString());
                 return false;
             }
         }
 
         /// <summary>
-        /// The program path is taken relative to this assembly's folder. Waits at most 3 seconds
-        /// and returns true even if the process is still running. Returns false only if the start
-        /// fails.
+        /// A relative program path is taken relative to this assembly's folder, a rooted one as it
+        /// is. Waits at most 3 seconds and returns true even if the process is still running.
+        /// Returns false only if the start fails.
         /// </summary>
         public static bool RunProcess(string exe, string arg)
         {
@@ -64,9 +66,9 @@ namespace PCBL
                 //--------------------------------------------------------------
                 // Run process
                 //--------------------------------------------------------------
-                Process proc = new Process();
+                using Process proc = new Process();
                 ProcessStartInfo si = new ProcessStartInfo();
-                si.FileName = AppDomain.CurrentDomain.BaseDirectory + exe;
+                si.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe);
 
                 // Arguments are left unset when the value is empty or whitespace. A null argument
                 // throws and ends up in the catch.

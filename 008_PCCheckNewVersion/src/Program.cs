@@ -137,9 +137,10 @@ namespace PCCheckNewVersion
                 {
                     tempVF = new VerFile();
                     string FName = Path.GetFileName(fileName);
-                    string FNameExt = fileName.Substring(fileName.LastIndexOf('.'));
-                    // The marker is cut at its last occurrence, ignoring case, and the extension
-                    // is kept. For example, "Tool_newver.dll" becomes "Tool.dll".
+                    string FNameExt = FName.Substring(FName.ToUpper().LastIndexOf(sExtention.ToUpper()) + sExtention.Length);
+                    // The marker is cut at its last occurrence, ignoring case, and what follows it
+                    // is kept. For example, "Tool_newver.dll" becomes "Tool.dll" and
+                    // "Tool_NEWVER.exe.config" becomes "Tool.exe.config".
                     string NewFName = FName.Substring(0, FName.ToUpper().LastIndexOf(sExtention.ToUpper())) + FNameExt;
 
                     tempVF.SrcFName = FName;
@@ -442,10 +443,10 @@ namespace PCCheckNewVersion
                 {
                     AddToLog("Stop process" + pName);
                     proc.Kill();
-                    // taskkill is started as a path inside the program folder, not from the system
-                    // path, so it only runs if a taskkill program is there. This is a second
-                    // attempt after Kill.
-                    RunProcess("taskkill /F /IM " + pName + ".exe", "");
+                    proc.WaitForExit(3000);
+                    // taskkill of the system folder is a second attempt after Kill.
+                    RunProcess(Path.Combine(Environment.SystemDirectory, "taskkill.exe"), "/F /IM " + pName + ".exe");
+                    proc.Dispose();
                 }
                 if (Process.GetProcessesByName(pName).Length == 0)
                 {
@@ -460,22 +461,22 @@ namespace PCCheckNewVersion
             }
             catch (Exception ex)
             {
-                RunProcess("taskkill /F /IM " + pName + ".exe", "");
+                RunProcess(Path.Combine(Environment.SystemDirectory, "taskkill.exe"), "/F /IM " + pName + ".exe");
                 AddToLog("Error at KillProc::" + ex.ToString());
                 return false;
             }
         }
 
         /// <summary>
-        /// Starts a program from the base folder and waits at most 3 seconds for it before
-        /// returning. Returns true once it starts, whether or not it has exited.
+        /// Starts a program from the base folder, or a rooted path as it is, and waits at most 3
+        /// seconds for it before returning. Returns true once it starts, whether or not it has exited.
         /// </summary>
         public static bool RunProcess(string exeFile, string arg)
         {
             try
             {
-                Process pr = new Process();
-                ProcessStartInfo si = new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory + exeFile);
+                using Process pr = new Process();
+                ProcessStartInfo si = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeFile));
                 if (arg.Trim().Length > 0)
                     si.Arguments = arg;
                 AddToLog(si.FileName);

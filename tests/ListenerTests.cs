@@ -219,7 +219,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CheckRunFunctionAllowsMaxCallsAndOneMoreInItsIntervalThenANewInterval()
+        public void CheckRunFunctionAllowsMaxCallsInItsIntervalThenANewInterval()
         {
             File.WriteAllText(dir + "Functions.ini", "[Refresh]\nMaxCalls=2\nInterval=5\n");
             AppDomain domain = Programs.InProgramFolder(dir, () =>
@@ -232,7 +232,7 @@ namespace Tests
                 runs += Program.CheckRunFunction("Other") ? "T" : "F";
                 AppDomain.CurrentDomain.SetData("runs", runs);
             });
-            Assert.Equal("TTTFTT", domain.GetData("runs"));
+            Assert.Equal("TTFFTT", domain.GetData("runs"));
             var functions = new IniFile(dir + "Functions.ini");
             Assert.Equal("0", functions.ReadValue("Refresh", "Calls"));
             Assert.Equal("10", functions.ReadValue("Other", "MaxCalls"));

@@ -124,8 +124,8 @@ namespace Tests
             // LogLevel 1 shows the debug messages; the agent answers the community "public" only.
             Assert.StartsWith("Read complete\nGetStatus: False\n", Programs.Run(dir, "Examples.exe", "prtstatus " + PrinterAgent.Address));
 
-            // "0" falls through to ERROR_LEVEL; the community stays "public".
-            File.WriteAllText(dir + "prtstatus.ini", "[Common]\r\nLogLevel=0\r\n");
+            // "5" is ERROR_LEVEL; the community stays "public".
+            File.WriteAllText(dir + "prtstatus.ini", "[Common]\r\nLogLevel=5\r\n");
             Assert.StartsWith("GetStatus: True\n--- System:\n  sysDescr = Colour Laser Printer CLP-4200\n",
                 Programs.Run(dir, "Examples.exe", "prtstatus " + PrinterAgent.Address));
         }

@@ -205,8 +205,8 @@ namespace PrinterCountersListener
                 FunctionINF.WriteValue(sFunctionMame, "Calls", "0");
                 return true;
             }
-            //not over nMinutesInterVal minutes and counter > nMaxCalls can not run again
-            else if (nCalls > nMaxCalls)
+            //not over nMinutesInterVal minutes and counter >= nMaxCalls can not run again
+            else if (nCalls >= nMaxCalls)
                 return false;
             //not over nMinutesInterVal minutes but counter < nMaxCalls can run again
             else
@@ -250,7 +250,7 @@ namespace PrinterCountersListener
                         startPr.Start();
                     }
                 }
-                catch { }
+                catch { throw; }
             }
             catch (Exception ex)
             { 
@@ -379,7 +379,7 @@ namespace PrinterCountersListener
             {
                 Process startPr = new Process();
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + exe;
+                startInfo.FileName = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, exe);
 
                 if (arg.Trim().Length > 0)
                 {
@@ -422,7 +422,7 @@ namespace PrinterCountersListener
                         if (arg.Length > 0)
                         {
                             p.Kill();
-                            Program.RunCommand("taskkill /F /IM " + pName + ".exe", "");
+                            Program.RunCommand(Path.Combine(Environment.SystemDirectory, "taskkill.exe"), "/F /IM " + pName + ".exe");
                             if (Process.GetProcessesByName(pName).Length == 0)
                             {
                                 AddToLog("Process " + pName + " Was ended");
@@ -439,7 +439,7 @@ namespace PrinterCountersListener
                     Program.AddToLog(pName);
                     p.Kill();
 
-                    Program.RunCommand("taskkill /F /IM " + pName + ".exe", "");
+                    Program.RunCommand(Path.Combine(Environment.SystemDirectory, "taskkill.exe"), "/F /IM " + pName + ".exe");
                 }
                 if (Process.GetProcessesByName(pName).Length == 0)
                 {
@@ -718,10 +718,12 @@ namespace PrinterCountersListener
                     sw = new StreamWriter(fs);
                     sw.Write(sDateTime + " ");
                     sw.WriteLine(sMsg);
+                    sw.Flush();
+                    long logLength = fs.Length;
                     if (sw != null)
                         sw.Close();
 
-                    if (fs.Length > 10000000)
+                    if (logLength > 10000000)
                     {
                         if (fs != null)
                             fs.Close();
@@ -772,8 +774,8 @@ namespace PrinterCountersListener
             }
             catch
             {
-                sw.Close();
-                fs.Close();
+                if (sw != null) sw.Close();
+                if (fs != null) fs.Close();
             }
         }//CreateLog
 

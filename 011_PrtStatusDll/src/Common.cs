@@ -45,9 +45,8 @@ namespace PrtStatusDll
             }
             sKey = "LogLevel";
             sVal = ini.ReadValue(sSection, sKey);
-            // Any value not starting with a digit of 1 or higher, including "0" and empty, falls
-            // through to ERROR_LEVEL; the "0" case is therefore never reached.
-            if (sVal.Length > 0 && sVal[0] >= '1')
+            // An empty value, or any other than 0 to 5, gives ERROR_LEVEL.
+            if (sVal.Length > 0 && sVal[0] >= '0')
             {
                 switch (sVal)
                 {

@@ -140,9 +140,9 @@ namespace lorreVex
         public bool Clear(ReaderWriterLockSlim readWriteLock, string modelName, string logFile, int maxRecords)
         {
             bool success = false;
+            readWriteLock.EnterUpgradeableReadLock();
             try
             {
-                readWriteLock.EnterUpgradeableReadLock();
                 if (!File.Exists(logFile))
                 {
                     return true;
@@ -169,9 +169,9 @@ namespace lorreVex
                     }
                     else
                     {
+                        readWriteLock.EnterWriteLock();
                         try
                         {
-                            readWriteLock.EnterWriteLock();
                             success = MoveFile(modelName, tempFile, logFile, 3);
                         }
                         catch (Exception exp)
@@ -181,7 +181,7 @@ namespace lorreVex
                         }
                         finally
                         {
-                            if (readWriteLock.IsWriteLockHeld) readWriteLock.ExitWriteLock();
+                            readWriteLock.ExitWriteLock();
                         }
                     }
                 }
@@ -197,7 +197,7 @@ namespace lorreVex
             }
             finally
             {
-                if (readWriteLock.IsUpgradeableReadLockHeld) readWriteLock.ExitUpgradeableReadLock();
+                readWriteLock.ExitUpgradeableReadLock();
             }
 
             return success;

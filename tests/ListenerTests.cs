@@ -82,7 +82,7 @@ namespace Tests
         /// <summary>A SQLite file of the Printers table holding the given printers.</summary>
         private static string Printers(params string[] ipAndMac)
         {
-            string db = Programs.SqliteFile("010_PrinterCountersListener/Printers.sql");
+            string db = Programs.SqliteFile("PrinterCountersListener/Printers.sql");
             using (var c = new SqliteConnection("Data Source=" + db))
             {
                 c.Open();

@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// bguardMUI's Translate over a SQLite file made from 001_bguardMUI/Settings.sql, its connection
+    /// bguardMUI's Translate over a SQLite file made from bguardMUI/Settings.sql, its connection
     /// string in the registry (HKLM, global; what the tests write goes afterwards).
     /// </summary>
     public class TranslateTests : IDisposable
@@ -17,7 +17,7 @@ namespace Tests
 
         public TranslateTests()
         {
-            connection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Programs.SqliteFile("001_bguardMUI/Settings.sql");
+            connection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Programs.SqliteFile("bguardMUI/Settings.sql");
         }
 
         public void Dispose()

@@ -8,7 +8,7 @@ namespace Tests
 {
     public class ZenmeLiaTests
     {
-        private readonly string db = Programs.SqliteFile("003_zenmeLia/zenmeLia.sql");
+        private readonly string db = Programs.SqliteFile("zenmeLia/zenmeLia.sql");
 
         private string Connection => "Provider=SQLOLEDB;Data Source=" + db;
 

@@ -33,8 +33,7 @@ namespace bguardMUI
                 RegistryKey rkRegistry = null;
                 try
                 {
-                    rkRegistry = Registry.LocalMachine;
-                    rkRegistry = rkRegistry.OpenSubKey(@"SOFTWARE\bguard\Settings", false);
+                    rkRegistry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\bguard\Settings", false);
                     connString = rkRegistry.GetValue("DbConnectionString", "").ToString();
                     rkRegistry.Close();
                 }
@@ -47,8 +46,7 @@ namespace bguardMUI
                 {
                     try
                     {
-                        rkRegistry = Registry.LocalMachine;
-                        rkRegistry = rkRegistry.OpenSubKey(@"SOFTWARE\Sentinel\Settings", false);
+                        rkRegistry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Sentinel\Settings", false);
                         connString = rkRegistry.GetValue("DbConnectionString").ToString();
                         rkRegistry.Close();
                     }
@@ -102,8 +100,6 @@ namespace bguardMUI
         {
             try
             {
-                string language = "";
-                string langCode = "";
                 int nLanguage = 0;
                 // A connection string containing "ERR:" is returned to the caller in place of a
                 // culture code.
@@ -128,9 +124,7 @@ namespace bguardMUI
                 // ids kept in the database. Reordering or inserting entries changes which language
                 // every saved id means. An index out of range throws and falls through to the
                 // catch, which returns "en-US".
-                language = allLanguages[nLanguage];
-                langCode = GetLanguageCode(language);
-                return langCode;
+                return GetLanguageCode(allLanguages[nLanguage]);
             }
             catch (Exception)
             {
@@ -147,8 +141,6 @@ namespace bguardMUI
             nLangID = 0;
             try
             {
-                string language = "";
-                string langCode = "";
                 int nLanguage = 0;
                 if (ConnectionString.Contains("ERR:"))
                 {
@@ -168,9 +160,7 @@ namespace bguardMUI
                 // nLangID is assigned only after the read succeeds. It stays 0 on the "ERR:" path
                 // and on any exception, even though those paths return different strings.
                 nLangID = nLanguage;
-                language = allLanguages[nLanguage];
-                langCode = GetLanguageCode(language);
-                return langCode;
+                return GetLanguageCode(allLanguages[nLanguage]);
             }
             catch (Exception)
             {
@@ -241,13 +231,11 @@ namespace bguardMUI
         /// <param name="currency">The currency we want to have our currency code from</param>
         public string GetCurrencyCode(string currency)
         {
-            string retvalue = "EUR";
             // This takes the three characters after the opening bracket of an allCurrencies entry.
             // For example, "[EUR] Euro" gives "EUR", "[KUNA] Croatian" gives "KUN" and "[BAM/MARK]
             // Bosnian" gives "BAM". Input shorter than four characters throws
             // ArgumentOutOfRangeException.
-            retvalue = currency.Substring(1, 3);
-            return retvalue;
+            return currency.Substring(1, 3);
         }
 
         /// <summary>
@@ -276,8 +264,7 @@ namespace bguardMUI
         /// </summary>
         public ResourceManager GetDefaultResource()
         {
-            ResourceManager resx = new ResourceManager("en-US.resx", Assembly.GetExecutingAssembly());
-            return resx;
+            return new ResourceManager("en-US.resx", Assembly.GetExecutingAssembly());
         }
 
         /// <summary>
@@ -291,7 +278,7 @@ namespace bguardMUI
                 // GetString throws if no matching resource set is found in the assembly, so
                 // reaching the next line means lookup succeeded. The returned string itself may be
                 // null.
-                string test = resxManager.GetString("mailError");
+                resxManager.GetString("mailError");
                 value = true;
             }
             catch (Exception)

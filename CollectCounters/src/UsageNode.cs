@@ -11,12 +11,12 @@ namespace CollectCounters
 
         private bool isFound = false;
 
-        private bool isHerbrew = false;
+        private bool isHebrew = false;
 
         public UsageNode()
         {
             isFound = false;
-            isHerbrew = false;
+            isHebrew = false;
             ID = "";
             Value = "";
         }
@@ -26,14 +26,14 @@ namespace CollectCounters
             if (onlyID)
             {
                 isFound = false;
-                isHerbrew = false;
+                isHebrew = false;
                 ID = id;
                 Value = "";
             }
             else
             {
                 isFound = false;
-                isHerbrew = false;
+                isHebrew = false;
                 ID = id;
                 Value = "";
             }
@@ -43,7 +43,7 @@ namespace CollectCounters
         {
             isFound = false;
             // Only the exact tag "he-IL" selects Hebrew ids.
-            isHerbrew = (lang == "he-IL");
+            isHebrew = (lang == "he-IL");
             ID = "";
             Value = "";
         }
@@ -51,10 +51,10 @@ namespace CollectCounters
         public UsageNode(HtmlAgilityPack.HtmlDocument htmlDoc, string lang, string id)
         {
             isFound = false;
-            isHerbrew = (lang == "he-IL");
+            isHebrew = (lang == "he-IL");
             Value = "";
 
-            if (isHerbrew)
+            if (isHebrew)
             {
                 // Print is checked first, so an id holding both words only has "Print" translated.
                 if (id.Contains("Print"))

@@ -56,7 +56,7 @@ namespace Tests
             Assert.Equal("5", data.GetValue(3, "Hour", "StatusToday", "Day"));
             Assert.Equal("", data.GetValue(4, "Hour", "StatusToday", "Day"));
             Assert.Equal(new[] { "\"Daily\"", "\"Week's\"" }, data.GetTaskNamesFromDB());
-            Assert.Equal(2, data.GetLocalPrintersCont("SearchPrinters"));
+            Assert.Equal(2, data.GetLocalPrintersCount("SearchPrinters"));
         }
 
         [Fact]
@@ -66,7 +66,7 @@ namespace Tests
             Assert.False(data.InsertValue("INSERT INTO Nowhere VALUES (1)"));
             Assert.False(data.CheckIfValueExist("x", "TaskName", "Nowhere"));
             Assert.Equal("", data.GetValue("x", "TaskName", "Nowhere", "TaskName"));
-            Assert.Equal(0, data.GetLocalPrintersCont("Nowhere"));
+            Assert.Equal(0, data.GetLocalPrintersCount("Nowhere"));
             Assert.Equal(4L, Scalar(db, "SELECT COUNT(*) FROM Log WHERE Code IN (11000, 11002, 11003)"));
             Assert.Equal("IDS_11000", Scalar(db, "SELECT Event FROM Log WHERE Code = 11000"));
 

@@ -32,7 +32,7 @@ namespace zenmeLia
             {
                 DbConnection = ConnectToDataBase();
                 if (DbConnection.State == System.Data.ConnectionState.Open)
-                    LogMessage(33000, "", true);
+                    LogMessage((int)Program.IDS_CODE.IDS_CODE_33000, "", true);
             }
         }
 
@@ -44,15 +44,14 @@ namespace zenmeLia
                 System.Data.OleDb.OleDbCommand oleDbCommand1 = new OleDbCommand();
                 oleDbCommand1.Connection = DbConnection;
                 oleDbCommand1.CommandText = CommandText;
-                int iret =0;
-                iret =oleDbCommand1.ExecuteNonQuery();
+                int iret = oleDbCommand1.ExecuteNonQuery();
                 Console.WriteLine(iret.ToString() + "Row affected.......");
                 return true;
             }
             catch (Exception e)
             {
                 string sErr = string.Format("Failed :InsertValue : {0} = {1} at {2}", CommandText, e.Message, e.StackTrace);
-                LogMessage(11000, sErr, false);
+                LogMessage((int)Program.IDS_CODE.IDS_CODE_11000, sErr, false);
                 Program.AddToLog(Program.TRC_LEVEL.TRC_ERROR, sErr);
                 Console.WriteLine(sErr);
                 return false;
@@ -65,9 +64,7 @@ namespace zenmeLia
             {
                 ConnectIfClosed();
 
-                string sNumOfTbl = "0";
-
-                sNumOfTbl = Program.ConfigFile.ReadValue("Settings", "NumberOfTables");
+                string sNumOfTbl = Program.ConfigFile.ReadValue("Settings", "NumberOfTables");
                 int iNumOfTbl = 0;
                 try
                 {
@@ -127,11 +124,10 @@ namespace zenmeLia
 
                         for (int j = 1; j <= iNumOfFldNum; j++)
                         {
-                            string sCurrentCounter = "";
-                            sCurrentCounter = Program.ConfigFile.ReadValue("Table" + i.ToString(), "Field" + j.ToString());
+                            string sCurrentField = Program.ConfigFile.ReadValue("Table" + i.ToString(), "Field" + j.ToString());
                             try
                             {
-                                cmd.CommandText = "ALTER TABLE " + sTableName + " ADD " + sCurrentCounter;
+                                cmd.CommandText = "ALTER TABLE " + sTableName + " ADD " + sCurrentField;
                                 cmd.Connection = DbConnection;
                                 cmd.ExecuteNonQuery();
                                 cmd.CommandText = "ALTER TABLE " + sTableName + " DROP COLUMN [Indx]" ;
@@ -207,7 +203,7 @@ namespace zenmeLia
             return connection;
         }
 
-        public bool CheckIfValueExist(string sVlaue, string sfield, string sTableName)
+        public bool CheckIfValueExist(string sValue, string sfield, string sTableName)
         {
             try
             {
@@ -216,7 +212,7 @@ namespace zenmeLia
                 System.Data.OleDb.OleDbCommand oleCmd1 = new System.Data.OleDb.OleDbCommand();
                 oleCmd1.Connection = DbConnection;
                 oleCmd1.CommandText = sSQLString;
-                oleCmd1.Parameters.AddWithValue("@value", sVlaue ?? "");
+                oleCmd1.Parameters.AddWithValue("@value", sValue ?? "");
                 System.Data.OleDb.OleDbDataReader oleDbdr1 = oleCmd1.ExecuteReader();
                 if (oleDbdr1.Read())
                 {
@@ -229,7 +225,7 @@ namespace zenmeLia
             catch (Exception e)
             {
                 string sErr = string.Format("Exception : CheckIfValueExist : {0} at {1}", e.Message, e.StackTrace);
-                LogMessage(11002, sErr, false);
+                LogMessage((int)Program.IDS_CODE.IDS_CODE_11002, sErr, false);
                 Program.AddToLog(Program.TRC_LEVEL.TRC_ERROR, sErr);
                 Console.WriteLine(sErr);
                 return false;
@@ -256,7 +252,7 @@ namespace zenmeLia
             catch (Exception e)
             {
                 string sErr = string.Format("Exception : GetTaskNamesFromDB : {0} at {1}", e.Message, e.StackTrace);
-                LogMessage(11003, sErr, false);
+                LogMessage((int)Program.IDS_CODE.IDS_CODE_11003, sErr, false);
                 Program.AddToLog(Program.TRC_LEVEL.TRC_ERROR, sErr);
                 Console.WriteLine(sErr);
                 return null;
@@ -264,30 +260,29 @@ namespace zenmeLia
             return taskNames;
         }
 
-        public string GetValue(string sVlaue, string sfield, string sTableName, string retFiledValue)
+        public string GetValue(string sValue, string sfield, string sTableName, string retFieldValue)
         {
             string sRetValue = "";
-            string sSQLString = "";
             try
             {
                 ConnectIfClosed();
-                sSQLString = "SELECT * FROM [" + sTableName + "] WHERE [" + sfield + "]=?;";
+                string sSQLString = "SELECT * FROM [" + sTableName + "] WHERE [" + sfield + "]=?;";
                 Program.AddToLog(Program.TRC_LEVEL.TRC_ERROR, sSQLString);
                 System.Data.OleDb.OleDbCommand oleCmd1 = new System.Data.OleDb.OleDbCommand();
                 oleCmd1.Connection = DbConnection;
                 oleCmd1.CommandText = sSQLString;
-                oleCmd1.Parameters.AddWithValue("@value", sVlaue ?? "");
+                oleCmd1.Parameters.AddWithValue("@value", sValue ?? "");
                 using System.Data.OleDb.OleDbDataReader oleDbdr1 = oleCmd1.ExecuteReader();
                 if (oleDbdr1.Read())
                 {
-                    sRetValue = oleDbdr1[retFiledValue].ToString();
+                    sRetValue = oleDbdr1[retFieldValue].ToString();
                 }
                 oleDbdr1.Close();
             }
             catch (Exception e)
             {
                 string sErr = string.Format("Exception : GetValue : {0} at {1}", e.Message, e.StackTrace);
-                LogMessage(11003, sErr, false);
+                LogMessage((int)Program.IDS_CODE.IDS_CODE_11003, sErr, false);
                 Program.AddToLog(Program.TRC_LEVEL.TRC_ERROR, sErr);
                 Console.WriteLine(sErr);
                 return sRetValue;
@@ -295,14 +290,13 @@ namespace zenmeLia
             return sRetValue;
         }
 
-        public string GetValue(int sVlaue, string sfield, string sTableName, string retFiledValue)
+        public string GetValue(int iValue, string sfield, string sTableName, string retFieldValue)
         {
             string sRetValue = "";
-            string sSQLString = "";
             try
             {
                 ConnectIfClosed();
-                sSQLString = "SELECT * FROM [" + sTableName + "] WHERE [" + sfield + "]=" + sVlaue.ToString() + ";";
+                string sSQLString = "SELECT * FROM [" + sTableName + "] WHERE [" + sfield + "]=" + iValue.ToString() + ";";
                 Program.AddToLog(Program.TRC_LEVEL.TRC_ERROR, sSQLString);
                 System.Data.OleDb.OleDbCommand oleCmd1 = new System.Data.OleDb.OleDbCommand();
                 oleCmd1.Connection = DbConnection;
@@ -310,14 +304,14 @@ namespace zenmeLia
                 using System.Data.OleDb.OleDbDataReader oleDbdr1 = oleCmd1.ExecuteReader();
                 if (oleDbdr1.Read())
                 {
-                    sRetValue = oleDbdr1[retFiledValue].ToString();
+                    sRetValue = oleDbdr1[retFieldValue].ToString();
                 }
                 oleDbdr1.Close();
             }
             catch (Exception e)
             {
                 string sErr = string.Format("Exception : GetValue : {0} at {1}", e.Message, e.StackTrace);
-                LogMessage(11003, sErr, false);
+                LogMessage((int)Program.IDS_CODE.IDS_CODE_11003, sErr, false);
                 Program.AddToLog(Program.TRC_LEVEL.TRC_ERROR, sErr);
                 Console.WriteLine(sErr);
                 return sRetValue;
@@ -341,7 +335,7 @@ namespace zenmeLia
                 try
                 {
                     Info = Info.Replace('\'', '-');
-                    int sType = (Code / 10000) - 1;
+                    int iType = (Code / 10000) - 1;
                     string sEventLog = GetEventDescriptionFromCode(Code);
                     string DateCommand = "GETDATE()";
                     if (!IsSQL())
@@ -353,7 +347,7 @@ namespace zenmeLia
                     cmd.Connection = DbConnection;
                     cmd.CommandText = "INSERT INTO [Log] " +
                         "([Type], [Code], [Event], [Logged], [Info]) VALUES (" +
-                        sType.ToString() + "," +
+                        iType.ToString() + "," +
                         Code.ToString() + "," +
                         "'" + sEventLog + "'," +
                         DateCommand + "," +
@@ -578,7 +572,7 @@ namespace zenmeLia
             return sRet;
         }
 
-        public int GetLocalPrintersCont(string sTableName)
+        public int GetLocalPrintersCount(string sTableName)
         {
             int iRet = 0;
             try
@@ -593,7 +587,7 @@ namespace zenmeLia
             catch (Exception e)
             {
                 string sErr = string.Format("Exception : GetValue : {0} at {1}", e.Message, e.StackTrace);
-                LogMessage(11003, sErr, false);
+                LogMessage((int)Program.IDS_CODE.IDS_CODE_11003, sErr, false);
                 Program.AddToLog(Program.TRC_LEVEL.TRC_ERROR, sErr);
                 Console.WriteLine(sErr);
                 return iRet;
@@ -606,22 +600,19 @@ namespace zenmeLia
             try
             {
                 const int iCreatedIndx = 1;
-                int iDay = 1, iHour = 1;
                 const string sTotalPages = "TotalPages";
                 const string sTotalPrintedJobs = "TotalPrintedJobs";
                 const string sTotalPrintedPagesInHour = "Print";
 
-                iDay = DateTime.Now.Day;
-                iHour = DateTime.Now.Hour;
+                int iDay = DateTime.Now.Day;
+                int iHour = DateTime.Now.Hour;
 
-                string sSQLString = "";
                 ConnectIfClosed();
-                sSQLString = string.Format("SELECT [ID] FROM [StatusToday] WHERE [Day]={0}", iDay);
-                System.Data.OleDb.OleDbDataReader dr = null;
+                string sSQLString = string.Format("SELECT [ID] FROM [StatusToday] WHERE [Day]={0}", iDay);
                 System.Data.OleDb.OleDbCommand oleCmd1 = new System.Data.OleDb.OleDbCommand();
                 oleCmd1.Connection = DbConnection;
                 oleCmd1.CommandText = sSQLString;
-                dr = oleCmd1.ExecuteReader();
+                System.Data.OleDb.OleDbDataReader dr = oleCmd1.ExecuteReader();
 
                 if (dr.Read())
                 {

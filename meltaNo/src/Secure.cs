@@ -7,15 +7,11 @@ namespace meltaNo
  {
   public static String Encrypt(String input)
   {
-    String output = "";
-    output = input;
-    return output;
+    return input;
   }
   public static String Decrypt(String input)
   {
-    String output = "";
-    output = input;
-    return output;
+    return input;
   }
   public static String EncryptString(String str)
   {
@@ -80,28 +76,27 @@ namespace meltaNo
      int length = str.Length/2;
      if(length < 2)   return str;   
      
-     String newstr = str;
      String d2 = "";
      String b="=a[]:;";      
      String J="$a&!#*";
-     int len = newstr.Length;
+     int len = str.Length;
      for(int i=0; i<len; i++)
      {
       
-       if(newstr[i]==J[0])
-        d2=d2+ newstr[i].ToString().Replace(J[0],b[0]);
-       else if(newstr[i]==J[1])
-        d2=d2+ newstr[i].ToString().Replace(J[1],b[1]);
-       else if(newstr[i]==J[2])
-        d2=d2+ newstr[i].ToString().Replace(J[2],b[2]);
-       else if(newstr[i]==J[3])        
-        d2=d2+ newstr[i].ToString().Replace(J[3],b[3]);
-       else if(newstr[i]==J[4])      
-        d2=d2+ newstr[i].ToString().Replace(J[4],b[4]);
-       else if(newstr[i]==J[5])      
-        d2=d2+ newstr[i].ToString().Replace(J[5],b[5]);
+       if(str[i]==J[0])
+        d2=d2+ str[i].ToString().Replace(J[0],b[0]);
+       else if(str[i]==J[1])
+        d2=d2+ str[i].ToString().Replace(J[1],b[1]);
+       else if(str[i]==J[2])
+        d2=d2+ str[i].ToString().Replace(J[2],b[2]);
+       else if(str[i]==J[3])        
+        d2=d2+ str[i].ToString().Replace(J[3],b[3]);
+       else if(str[i]==J[4])      
+        d2=d2+ str[i].ToString().Replace(J[4],b[4]);
+       else if(str[i]==J[5])      
+        d2=d2+ str[i].ToString().Replace(J[5],b[5]);
        else
-        d2=d2+ newstr[i].ToString();              
+        d2=d2+ str[i].ToString();              
      }
      str = d2;     
     
@@ -148,19 +143,18 @@ namespace meltaNo
   }    
   private static String bin2int(String n)
   {    
-     string cc = System.Convert.ToInt32(n, 2).ToString();      
-     return cc;
+     return System.Convert.ToInt32(n, 2).ToString();
   }
-  private static String int2bin(int Decimal)
+  private static String int2bin(int number)
   {
      long BinaryHolder;      
      char[] BinaryArray;      
      string BinaryResult="";      
-     while (Decimal > 0)
+     while (number > 0)
      {
-        BinaryHolder = (Decimal % 2);
+        BinaryHolder = (number % 2);
         BinaryResult += BinaryHolder;
-        Decimal = Decimal / 2;
+        number = number / 2;
      }
       
      BinaryArray = BinaryResult.ToCharArray();

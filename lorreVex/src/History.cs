@@ -160,8 +160,8 @@ namespace lorreVex
                 {
                     // Same fixed 100-line tail as ClearOLD; maxRecords only decides when trimming
                     // happens.
-                    int _last = 100;
-                    string tempFile = SaveLastRecords(modelName, _last, lines, linesCount);
+                    int last = 100;
+                    string tempFile = SaveLastRecords(modelName, last, lines, linesCount);
                     // SaveLastRecords returns an empty string on any failure.
                     if (string.IsNullOrEmpty(tempFile))
                     {

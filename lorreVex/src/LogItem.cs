@@ -29,9 +29,7 @@ namespace lorreVex
 
         public override string ToString()
         {
-            string cont = Format.FullDateTime + " " + SeverityStr(this.Severity) + ":: " + Message;
-
-            return cont;
+            return Format.FullDateTime + " " + SeverityStr(this.Severity) + ":: " + Message;
         }
 
         private string SeverityStr(Severity sev)
@@ -39,10 +37,6 @@ namespace lorreVex
             int max = 10;
             string value = "";
             string fill = " ";
-
-            fill = "_";
-            fill = ":";
-            fill = " ";
 
             // NONE prints blanks instead of its name, keeping the column width at 10.
             if (this.Severity == lorreVex.Severity.NONE)

@@ -15,7 +15,7 @@ namespace PrinterCountersUpdater
 
         static void Main(string[] args)
         {
-            if ((args.Length != 1)) return;
+            if (args.Length != 1) return;
             vName = args[0];
             
             try
@@ -67,12 +67,12 @@ namespace PrinterCountersUpdater
             try
             {
                 using Process proc = new Process();
-                ProcessStartInfo proc2 = new ProcessStartInfo();
-                proc2.FileName = AppDomain.CurrentDomain.BaseDirectory + exe;
-                if (arg.Trim().Length > 0) proc2.Arguments = arg;
-                AddToLog(proc2.FileName);
-                AddToLog(proc2.Arguments);
-                proc.StartInfo = proc2;
+                ProcessStartInfo startInfo = new ProcessStartInfo();
+                startInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + exe;
+                if (arg.Trim().Length > 0) startInfo.Arguments = arg;
+                AddToLog(startInfo.FileName);
+                AddToLog(startInfo.Arguments);
+                proc.StartInfo = startInfo;
                 proc.Start();
                 return true;
             }
@@ -87,36 +87,36 @@ namespace PrinterCountersUpdater
         {
             try
             {
-                ServiceController service1 = new ServiceController("Printer Counters");
+                ServiceController service = new ServiceController("Printer Counters");
 
-                if (service1.Status == ServiceControllerStatus.Stopped) return true;
+                if (service.Status == ServiceControllerStatus.Stopped) return true;
 
-                service1.Stop();
-                TimeSpan timeout1 = new TimeSpan(0, 0, 10);
-                service1.WaitForStatus(ServiceControllerStatus.Stopped, timeout1);
+                service.Stop();
+                TimeSpan timeout = new TimeSpan(0, 0, 10);
+                service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
 
-                if (service1.Status == ServiceControllerStatus.Stopped) return true;
+                if (service.Status == ServiceControllerStatus.Stopped) return true;
                 else return KillAllProcRunningonPrinterCounters();
             }
             catch (Exception ex)
             {
                 AddToLog("Error at StopService::" + ex.ToString());
                 return KillAllProcRunningonPrinterCounters();
-            };
+            }
         }
 
         private static bool StartService()
         {
             try
             {
-                ServiceController service1 = new ServiceController("Printer Counters");
-                if (service1.Status == ServiceControllerStatus.Running) return true;
+                ServiceController service = new ServiceController("Printer Counters");
+                if (service.Status == ServiceControllerStatus.Running) return true;
 
-                service1.Start();
+                service.Start();
                 TimeSpan timeout = new TimeSpan(0, 0, 10);
-                service1.WaitForStatus(ServiceControllerStatus.Running, timeout);
+                service.WaitForStatus(ServiceControllerStatus.Running, timeout);
 
-                if (service1.Status == ServiceControllerStatus.Running) return true;
+                if (service.Status == ServiceControllerStatus.Running) return true;
                 else return false;
             }
             catch (Exception ex)
@@ -165,12 +165,12 @@ namespace PrinterCountersUpdater
             try
             {
                 using Process proc = new Process();
-                ProcessStartInfo proc2 = new ProcessStartInfo();
-                proc2.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe);
-                if (arg.Trim().Length > 0) proc2.Arguments = arg;
-                AddToLog(proc2.FileName);
-                AddToLog(proc2.Arguments);
-                proc.StartInfo = proc2;
+                ProcessStartInfo startInfo = new ProcessStartInfo();
+                startInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe);
+                if (arg.Trim().Length > 0) startInfo.Arguments = arg;
+                AddToLog(startInfo.FileName);
+                AddToLog(startInfo.Arguments);
+                proc.StartInfo = startInfo;
                 proc.Start();
                 proc.WaitForExit(3000);
                 return true;
@@ -185,14 +185,13 @@ namespace PrinterCountersUpdater
         private static bool UnzipFile(string fName)
         {
             string loc = PrinterCountersRoot + "Versions\\";
-            string partnName = fName;
             string destVerLoc = PrinterCountersRoot + "Versions\\" + fName.ToLower().Replace(".zip", "");
             if (Directory.Exists(destVerLoc))
             {
                 Directory.Delete(destVerLoc, true);
             }
 
-            ZipFile.ExtractToDirectory(loc + partnName, destVerLoc);
+            ZipFile.ExtractToDirectory(loc + fName, destVerLoc);
 
             if (CopyFiles(destVerLoc)) return true;
             else return false;
@@ -280,9 +279,7 @@ namespace PrinterCountersUpdater
         {
             try
             {
-                string s = string.Empty;
-                DateTime d = DateTime.Now;
-                s = string.Format("{0:dd/MM/yyyy HH:mm:ss:fff}", d);
+                string s = string.Format("{0:dd/MM/yyyy HH:mm:ss:fff}", DateTime.Now);
                 FileStream fs = null;
                 StreamWriter sw = null;
                 try
@@ -297,9 +294,9 @@ namespace PrinterCountersUpdater
                     if (logLength > 10000000)
                     {
                         if (fs != null) fs.Close();
-                        string threadLoc = PrinterCountersRoot + @"Log";
-                        if (!Directory.Exists(threadLoc)) Directory.CreateDirectory(threadLoc);
-                        threadLoc = PrinterCountersRoot + String.Format(@"Log\Updater_{0}.Log", DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day); ;
+                        string logLoc = PrinterCountersRoot + @"Log";
+                        if (!Directory.Exists(logLoc)) Directory.CreateDirectory(logLoc);
+                        logLoc = PrinterCountersRoot + String.Format(@"Log\Updater_{0}.Log", DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day);
                         try
                         {
                             File.Delete(TrcFile);

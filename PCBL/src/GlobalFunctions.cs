@@ -102,9 +102,7 @@ namespace PCBL
         {
             try
             {
-                string sDate;
-                DateTime now = DateTime.Now;
-                sDate = String.Format("{0:dd/MM/yyyy HH:mm:ss:fff}", now);
+                string sDate = String.Format("{0:dd/MM/yyyy HH:mm:ss:fff}", DateTime.Now);
 
                 FileStream fs = null;
                 StreamWriter sw = null;

@@ -14,8 +14,6 @@ namespace PCCheckNewVersion
     /// </summary>
     class Program
     {
-        public static string sExepath = "";
-
         public static string TrcFile = AppDomain.CurrentDomain.BaseDirectory + @"Log\PCCheckNewVersion.Log";
         private static IniFile Globalinifile = new IniFile(AppDomain.CurrentDomain.BaseDirectory + @"GlobalConfig.ini");
         private static string sServName;
@@ -25,13 +23,11 @@ namespace PCCheckNewVersion
 
         static void Main(string[] args)
         {
-            // sExePath is used by the log helpers; sExepath is used for the file search and copy.
-            // Both hold the same base directory, which ends with a path separator, so plain
+            // sExePath holds the base directory, which ends with a path separator, so plain
             // concatenation builds valid paths.
             sExePath = AppDomain.CurrentDomain.BaseDirectory;
             try
             {
-                sExepath = AppDomain.CurrentDomain.BaseDirectory;
                 string tempConfName;
                 int iExeCnt, cnt;
                 string sLogFileNameAndPath = sExePath + @"Log";
@@ -80,9 +76,9 @@ namespace PCCheckNewVersion
 
                 // Files are replaced only when at least one marked file exists; otherwise the
                 // service is left untouched.
-                if (CheckNewFiles(sExepath, "_NEWVER"))
+                if (CheckNewFiles(sExePath, "_NEWVER"))
                 {
-                    CopyNewFiles(sExepath, sExepath, "_NEWVER");
+                    CopyNewFiles(sExePath, sExePath, "_NEWVER");
                     // The main program is run once after the update, with "_GSI_" as its argument.
                     RunProcess(runOnceExe, "_GSI_");
                 }
@@ -97,17 +93,16 @@ namespace PCCheckNewVersion
         /// Returns true as soon as the top folder holds any file matching *&lt;marker&gt;.*. Any
         /// error, such as a missing folder, counts as no new files.
         /// </summary>
-        public static bool CheckNewFiles(string sCurPath, string sExtention)
+        public static bool CheckNewFiles(string sCurPath, string sMarker)
         {
             try
             {
 
                 // The pattern needs a dot after the marker, so "App_NEWVER.exe" matches and a name
                 // ending in the marker with no extension does not.
-                string[] allFiles = Directory.GetFiles(sCurPath, "*" + sExtention + ".*", SearchOption.TopDirectoryOnly);
-                for (int i = 0; i < allFiles.Length; i++)
+                string[] allFiles = Directory.GetFiles(sCurPath, "*" + sMarker + ".*", SearchOption.TopDirectoryOnly);
+                if (allFiles.Length > 0)
                 {
-                    string files = allFiles[i];
                     return true;
                 }
             }
@@ -124,7 +119,7 @@ namespace PCCheckNewVersion
         /// copy of the replaced file. The service is always restarted, even after a failure, and
         /// the method always returns false.
         /// </summary>
-        public static bool CopyNewFiles(string sSrcPath, string sDestPath, string sExtention)
+        public static bool CopyNewFiles(string sSrcPath, string sDestPath, string sMarker)
         {
             List<VerFile> NewVer = new List<VerFile>();
             if (sDestPath[sDestPath.Length - 1] != '\\')
@@ -133,15 +128,15 @@ namespace PCCheckNewVersion
             {
                 VerFile tempVF;
                 foreach (string fileName in Directory.GetFiles(sSrcPath,
-                    "*" + sExtention + ".*", SearchOption.TopDirectoryOnly))
+                    "*" + sMarker + ".*", SearchOption.TopDirectoryOnly))
                 {
                     tempVF = new VerFile();
                     string FName = Path.GetFileName(fileName);
-                    string FNameExt = FName.Substring(FName.ToUpper().LastIndexOf(sExtention.ToUpper()) + sExtention.Length);
+                    string FNameExt = FName.Substring(FName.ToUpper().LastIndexOf(sMarker.ToUpper()) + sMarker.Length);
                     // The marker is cut at its last occurrence, ignoring case, and what follows it
                     // is kept. For example, "Tool_newver.dll" becomes "Tool.dll" and
                     // "Tool_NEWVER.exe.config" becomes "Tool.exe.config".
-                    string NewFName = FName.Substring(0, FName.ToUpper().LastIndexOf(sExtention.ToUpper())) + FNameExt;
+                    string NewFName = FName.Substring(0, FName.ToUpper().LastIndexOf(sMarker.ToUpper())) + FNameExt;
 
                     tempVF.SrcFName = FName;
                     tempVF.SrcFile = fileName;
@@ -233,10 +228,7 @@ namespace PCCheckNewVersion
         {
             try
             {
-                string TimeMark;
-
-                DateTime now = DateTime.Now;
-                TimeMark = String.Format("{0:dd/MM/yyyy HH:mm:ss:fff}", now);
+                string TimeMark = String.Format("{0:dd/MM/yyyy HH:mm:ss:fff}", DateTime.Now);
                 FileStream FileToLog = null;
                 StreamWriter TrcLog = null;
                 try

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static System.Net.Mime.MediaTypeNames;
 
 /// <summary>
 /// Known descriptions of black or single-colour drum and imaging units.

@@ -1,10 +1,4 @@
 using System.Collections.Generic;
-using System.Data.Common;
-using System.Management;
-using System.Net.NetworkInformation;
-using System.ServiceProcess;
-using System.Timers;
-using System.Windows.Forms;
 
 /// <summary>
 /// Known supply descriptions that are sorted as black toner.

@@ -26,12 +26,12 @@ namespace PrinterCountersListener
         private static Dictionary<string, bool> MACS = new Dictionary<string, bool>();
         public void OnCompleted()
         {
-            Program.AddToLog($"ListenChanges Completed.");
+            Program.AddToLog("ListenChanges Completed.");
         }
 
         public void OnError(Exception error)
         {
-            Program.AddToLog($"ListenChanges Error: " + error);
+            Program.AddToLog("ListenChanges Error: " + error);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace PrinterCountersListener
         /// </summary>
         public void OnNext(FirebaseEvent<T> obj)
         {
-            Program.AddToLog($"OnNext >> SiteKey = " + this.SiteKey);
+            Program.AddToLog("OnNext >> SiteKey = " + this.SiteKey);
             switch (this.TableName)
             {
                 case "RefreshPrinter":
@@ -66,9 +66,9 @@ namespace PrinterCountersListener
                 // logged.
                 if (Program.GetSiteStatus()) { return; }
                  Program.AddToLog("OnNext_RefreshPrinter");
-                Program.AddToLog($"OnNext_RefreshPrinter >> TableName = " + this.TableName);
-                Program.AddToLog($"OnNext_RefreshPrinter >> Data.Key = " + obj.Key);
-                Program.AddToLog($"OnNext_RefreshPrinter >> Data.Object = " + obj.Object.ToString());
+                Program.AddToLog("OnNext_RefreshPrinter >> TableName = " + this.TableName);
+                Program.AddToLog("OnNext_RefreshPrinter >> Data.Key = " + obj.Key);
+                Program.AddToLog("OnNext_RefreshPrinter >> Data.Object = " + obj.Object.ToString());
                 Boolean _isVal = false;
                 // The value is read as a flag only when T is Boolean; for any other T, _isVal
                 // stays false and an insert is logged as a delete.
@@ -83,11 +83,11 @@ namespace PrinterCountersListener
                     if (_isVal)
                     {
                         Program.AddToLog(this.TableName + ".[INSERT] ::: SiteKey = " + this.SiteKey + " >>> PrinterMAC = " + obj.Key);
-                        Program.AddToLog($"" + TableName + ".Printer " + obj.Key + " was refreshed.");
+                        Program.AddToLog(TableName + ".Printer " + obj.Key + " was refreshed.");
 
                         // The comparison ignores case, so "all", "All" and "ALL" all mean every
                         // printer.
-                        if (obj.Key.ToUpper() == "ALL".ToUpper())
+                        if (obj.Key.ToUpper() == "ALL")
                         {
                             if (Program.CheckRunFunction("RefreshAllPrinters"))
                             {
@@ -129,7 +129,7 @@ namespace PrinterCountersListener
                     }
                     else
                     {
-                        Program.AddToLog($"" + this.TableName + ".[DELETE] ::: Printer was DELETED from [RefreshPrinter] table.");
+                        Program.AddToLog(this.TableName + ".[DELETE] ::: Printer was DELETED from [RefreshPrinter] table.");
                     }
                 }
             }
@@ -150,12 +150,12 @@ namespace PrinterCountersListener
             try
             {
                 Program.AddToLog("OnNext_UpdateClient");
-                Program.AddToLog($"OnNext_UpdateClient >> TableName = " + this.TableName);
-                Program.AddToLog($"OnNext_UpdateClient >> Data.Key = " + obj.Key);
+                Program.AddToLog("OnNext_UpdateClient >> TableName = " + this.TableName);
+                Program.AddToLog("OnNext_UpdateClient >> Data.Key = " + obj.Key);
                 if (obj.Object != null)
                 {
-                    Program.AddToLog($"OnNext_UpdateClient >> Data.Object = " + obj.Object.ToString());
-                    Program.AddToLog($"OnNext_UpdateClient >> obj.EventType = " + obj.EventType.ToString());
+                    Program.AddToLog("OnNext_UpdateClient >> Data.Object = " + obj.Object.ToString());
+                    Program.AddToLog("OnNext_UpdateClient >> obj.EventType = " + obj.EventType.ToString());
                 }
                 // TryParse accepts "true" and "false" in any case and sets _isVal false for
                 // anything else, for example "1" or a version string.
@@ -178,7 +178,7 @@ namespace PrinterCountersListener
                     // logged as a deletion.
                     if (!string.IsNullOrEmpty(_objVal) )
                     {
-                        Program.AddToLog($"" + this.TableName + ".[INSERT] ::: SiteKey = " + this.SiteKey + " >>> Key = " + obj.Key + " >>> Val = " + _objVal);
+                        Program.AddToLog(this.TableName + ".[INSERT] ::: SiteKey = " + this.SiteKey + " >>> Key = " + obj.Key + " >>> Val = " + _objVal);
                         if (obj.Key == "Locked")
                         {
                             try
@@ -298,7 +298,7 @@ namespace PrinterCountersListener
                                     // Even on a locked site the state is forced to Ready, so the
                                     // liveness check cannot leave the listener stuck.
                                     if (Program.GetSiteStatus()) { Program.state = Program.State.Ready; return; }
-                                    if (Program.CheckUncekckServerAlive(this.SiteKey, "UncheckServerAlive"))
+                                    if (Program.CheckUncheckServerAlive(this.SiteKey, "UncheckServerAlive"))
                                     {
                                         Program.AddToLog("* * * Listen To Server is Alive Sucessfuly. * * *");
                                         Program.state = Program.State.Ready;
@@ -335,7 +335,7 @@ namespace PrinterCountersListener
                                 if (Program.GetSiteStatus()) { return; }
                                 // The same routine handles delete, restore and add, chosen by the
                                 // marker string; the value is passed unparsed as the printer list.
-                                Program.DeleteRestorePrinters("_DELETEPRINTERS_", _objVal.ToString(), this.SiteKey);
+                                Program.DeleteRestorePrinters("_DELETEPRINTERS_", _objVal, this.SiteKey);
                                 // Ready is set again after the call, so whatever state
                                 // DeleteRestorePrinters leaves, the program ends in Ready.
                                 Program.state = Program.State.Ready;
@@ -355,7 +355,7 @@ namespace PrinterCountersListener
                                 Program.AddToLog(this.SiteKey);
                                 Program.state = Program.State.Ready;
                                 if (Program.GetSiteStatus()) { return; }
-                                Program.DeleteRestorePrinters("_RESTOREPRINTERS_", _objVal.ToString(), this.SiteKey);
+                                Program.DeleteRestorePrinters("_RESTOREPRINTERS_", _objVal, this.SiteKey);
                                 Program.state = Program.State.Ready;
                             }
                             catch (Exception ex)
@@ -373,7 +373,7 @@ namespace PrinterCountersListener
                                 Program.AddToLog(this.SiteKey);
                                 Program.AddToLog("AddPrinters**********");
                                 if (Program.GetSiteStatus()) { return; }
-                                Program.DeleteRestorePrinters("_ADDPRINTERS_", _objVal.ToString(), this.SiteKey);
+                                Program.DeleteRestorePrinters("_ADDPRINTERS_", _objVal, this.SiteKey);
                                 Program.state = Program.State.Ready;
                             }
                             catch (Exception ex)
@@ -384,7 +384,7 @@ namespace PrinterCountersListener
                     }
                     else
                     {
-                        Program.AddToLog($"" + this.TableName + ".[DELETE] ::: All Printers was DELETED from table.");
+                        Program.AddToLog(this.TableName + ".[DELETE] ::: All Printers was DELETED from table.");
                     }
                 }
                 else
@@ -398,7 +398,7 @@ namespace PrinterCountersListener
                     }
                     else
                     {
-                        Program.AddToLog($"" + this.TableName + ".[DELETE] ::: DELETED from [" + this.TableName + "] table.");
+                        Program.AddToLog(this.TableName + ".[DELETE] ::: DELETED from [" + this.TableName + "] table.");
                     }
                 }
             }

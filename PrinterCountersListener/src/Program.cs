@@ -108,9 +108,8 @@ namespace PrinterCountersListener
                 }
                 FixSettings();
 
-                string sSiteName = "";
                 int SiteCounter = 0;
-                sSiteName = getSiteName();
+                string sSiteName = getSiteName();
                 if (sSiteName.Length == 0)
                 {
                     GetSitekey();
@@ -157,62 +156,60 @@ namespace PrinterCountersListener
         }
 
         /// <summary>
-        /// Rate limiter kept in Functions.ini under a section named sFunctionMame, with keys
+        /// Rate limiter kept in Functions.ini under a section named sFunctionName, with keys
         /// DateTime, Calls, MaxCalls and Interval. A stored zero or unparsable number is replaced
         /// by the defaults MaxCalls 10 and Interval 1 minute, so a limit of 0 cannot be configured.
         /// </summary>
-        public static bool CheckRunFunction(string sFunctionMame)
+        public static bool CheckRunFunction(string sFunctionName)
         {
             IniFile FunctionINF = new IniFile(sExePath + "Functions.ini");
 
             DateTime dtCurTime = DateTime.Now;
             DateTime dtPreviousRun = DateTime.Now;
-            string sPreviousRun = "";
-
-            sPreviousRun = FunctionINF.ReadValue(sFunctionMame, "DateTime");
+            string sPreviousRun = FunctionINF.ReadValue(sFunctionName, "DateTime");
             int nCalls = 0;
-            int.TryParse(FunctionINF.ReadValue(sFunctionMame, "Calls"), out nCalls);
+            int.TryParse(FunctionINF.ReadValue(sFunctionName, "Calls"), out nCalls);
             int nMaxCalls = 0;
-            int.TryParse(FunctionINF.ReadValue(sFunctionMame, "MaxCalls"), out nMaxCalls);
-            int nMinutesInterVal = 0;
-            int.TryParse(FunctionINF.ReadValue(sFunctionMame, "Interval"), out nMinutesInterVal);
+            int.TryParse(FunctionINF.ReadValue(sFunctionName, "MaxCalls"), out nMaxCalls);
+            int nMinutesInterval = 0;
+            int.TryParse(FunctionINF.ReadValue(sFunctionName, "Interval"), out nMinutesInterval);
             // An empty DateTime starts a new window now. The elapsed time is then 0, so this first
             // call is counted below and does not reset the window.
             if (sPreviousRun.Trim().Length == 0)
             {
                 dtPreviousRun = dtCurTime;
-                FunctionINF.WriteValue(sFunctionMame, "DateTime", dtCurTime.ToString());
+                FunctionINF.WriteValue(sFunctionName, "DateTime", dtCurTime.ToString());
             }
             else
                 DateTime.TryParse(sPreviousRun, out dtPreviousRun);
             if (nCalls == 0)
-                FunctionINF.WriteValue(sFunctionMame, "Calls", "0");
+                FunctionINF.WriteValue(sFunctionName, "Calls", "0");
             if (nMaxCalls == 0)
             {
                 nMaxCalls = 10;
-                FunctionINF.WriteValue(sFunctionMame, "MaxCalls", "10");
+                FunctionINF.WriteValue(sFunctionName, "MaxCalls", "10");
             }
-            if (nMinutesInterVal == 0)
+            if (nMinutesInterval == 0)
             {
-                nMinutesInterVal = 1;
-                FunctionINF.WriteValue(sFunctionMame, "Interval", "1");
+                nMinutesInterval = 1;
+                FunctionINF.WriteValue(sFunctionName, "Interval", "1");
             }
 
-            //Over nMinutesInterVal minutes nMaxCalls can run again
-            if ((dtCurTime - dtPreviousRun).TotalMinutes > nMinutesInterVal)
+            //Over nMinutesInterval minutes nMaxCalls can run again
+            if ((dtCurTime - dtPreviousRun).TotalMinutes > nMinutesInterval)
             {
-                FunctionINF.WriteValue(sFunctionMame, "DateTime", dtCurTime.ToString());
-                FunctionINF.WriteValue(sFunctionMame, "Calls", "0");
+                FunctionINF.WriteValue(sFunctionName, "DateTime", dtCurTime.ToString());
+                FunctionINF.WriteValue(sFunctionName, "Calls", "0");
                 return true;
             }
-            //not over nMinutesInterVal minutes and counter >= nMaxCalls can not run again
+            //not over nMinutesInterval minutes and counter >= nMaxCalls can not run again
             else if (nCalls >= nMaxCalls)
                 return false;
-            //not over nMinutesInterVal minutes but counter < nMaxCalls can run again
+            //not over nMinutesInterval minutes but counter < nMaxCalls can run again
             else
             {
                 nCalls = nCalls + 1;
-                FunctionINF.WriteValue(sFunctionMame, "Calls", nCalls.ToString());
+                FunctionINF.WriteValue(sFunctionName, "Calls", nCalls.ToString());
                 return true;
             }
         }
@@ -224,9 +221,9 @@ namespace PrinterCountersListener
             {
                 try
                 {
-                    APClntWS = new SRVHosts.Hosts();
-                    APClntWS.Url = Address("HostsURL", "http://203.0.113.10/PrinterCountersWS/hosts.asmx");
-                    SRVHosts.Host[] hostsList = APClntWS.GetHosts();
+                    HostsClient = new SRVHosts.Hosts();
+                    HostsClient.Url = Address("HostsURL", "http://203.0.113.10/PrinterCountersWS/hosts.asmx");
+                    SRVHosts.Host[] hostsList = HostsClient.GetHosts();
                     IniFile hostsInifile = new IniFile(sExePath + "Hosts.ini");
                     // Hosts are written 1-based after the count. Two hosts give nNumOfHosts=2,
                     // Host1/IPAddress1 and Host2/IPAddress2.
@@ -416,9 +413,9 @@ namespace PrinterCountersListener
                     // is still killed below and the loop goes on to the next one.
                     if (bCheckArgument)
                     {
-                        string qwe = GetCommandLine(p);
-                        Program.AddToLog(qwe);
-                        string arg = qwe.Substring(qwe.LastIndexOf(' ') + 1);
+                        string commandLine = GetCommandLine(p);
+                        Program.AddToLog(commandLine);
+                        string arg = commandLine.Substring(commandLine.LastIndexOf(' ') + 1);
                         if (arg.Length > 0)
                         {
                             p.Kill();
@@ -507,7 +504,7 @@ namespace PrinterCountersListener
             }
         }
 
-        public static void ClearRefreshedPrinters(string SitKey, string[] macs)
+        public static void ClearRefreshedPrinters(string SiteKey, string[] macs)
         {
             AddToLog("ClearRefreshedPrinters");
             try
@@ -515,7 +512,7 @@ namespace PrinterCountersListener
                 // The MAC list travels in the query string as a JSON array, for example ["A","B"].
                 string sPost = Newtonsoft.Json.JsonConvert.SerializeObject(macs);
 
-                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(Address("FunctionsURL", "https://counters-functions.example/") + "DeleteRefreshPrinters?SiteKey=" + SitKey + "&MacArr=" + sPost);
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(Address("FunctionsURL", "https://counters-functions.example/") + "DeleteRefreshPrinters?SiteKey=" + SiteKey + "&MacArr=" + sPost);
                 // The proxy is used only when ProxyINF/Checked is exactly "1". A non-numeric Port
                 // throws, and the request is then skipped through the catch below.
                 if (Cfginifile.ReadValue("ProxyINF", "Checked") == "1")
@@ -527,7 +524,7 @@ namespace PrinterCountersListener
                 }
 
                 request.Credentials = CredentialCache.DefaultCredentials;
-                WebResponse response = (HttpWebResponse)request.GetResponse();
+                WebResponse response = request.GetResponse();
                 Console.WriteLine(((HttpWebResponse)response).StatusDescription);
 
                 string retMessage = CheckRetMessage(response);
@@ -582,17 +579,17 @@ namespace PrinterCountersListener
                 Console.WriteLine(System.DateTime.Now.ToString() + "start Procces to getting Printer counters");
 
                 Process startPr = new Process();
-                ProcessStartInfo startInfo2 = new ProcessStartInfo();
+                ProcessStartInfo startInfo = new ProcessStartInfo();
 
-                startInfo2.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "PrintersInfo.exe";
+                startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "PrintersInfo.exe";
                 // The same IP fills both of the first two arguments.
-                startInfo2.Arguments = ip + " " + ip + " " + "REFRESH";
-                AddToLog(startInfo2.FileName);
-                AddToLog(startInfo2.Arguments);
-                startPr.StartInfo = startInfo2;
+                startInfo.Arguments = ip + " " + ip + " " + "REFRESH";
+                AddToLog(startInfo.FileName);
+                AddToLog(startInfo.Arguments);
+                startPr.StartInfo = startInfo;
                 startPr.Start();
 
-                AddToLog("Success getting running proc::procname:" + startInfo2.FileName + " " + startInfo2.Arguments);
+                AddToLog("Success getting running proc::procname:" + startInfo.FileName + " " + startInfo.Arguments);
                 startPr.WaitForExit(60000);
                 return true;
             }
@@ -707,8 +704,7 @@ namespace PrinterCountersListener
                     PutMessage(szBuffer, mySev);
                 }
                 catch { }
-                DateTime dtNow = System.DateTime.Now;
-                string sDateTime = String.Format("{0:dd/MM/yyyy HH:mm:ss:fff}", dtNow);
+                string sDateTime = String.Format("{0:dd/MM/yyyy HH:mm:ss:fff}", System.DateTime.Now);
                 FileStream fs = null;
                 StreamWriter sw = null;
                 try
@@ -824,12 +820,12 @@ namespace PrinterCountersListener
             try
             {
                 Process startPr = new Process();
-                ProcessStartInfo startInfo2 = new ProcessStartInfo();
+                ProcessStartInfo startInfo = new ProcessStartInfo();
 
-                startInfo2.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "PrinterCounters.exe";
-                startInfo2.Arguments = "_FixSettings_";
-                AddToLog("FixSttings: " + startInfo2.FileName + " " + startInfo2.Arguments);
-                startPr.StartInfo = startInfo2;
+                startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "PrinterCounters.exe";
+                startInfo.Arguments = "_FixSettings_";
+                AddToLog("FixSttings: " + startInfo.FileName + " " + startInfo.Arguments);
+                startPr.StartInfo = startInfo;
                 startPr.Start();
                 startPr.WaitForExit(5000); //Wait 5 seconds to finish
                 return true;
@@ -884,23 +880,21 @@ namespace PrinterCountersListener
         }
         public static string GetSKey(string site)
         {
-            string sLogin = ReadKeyReg("SKEY", "Login", "SKEY");
-            if (sLogin != "") return sLogin;
-            return "";
+            return ReadKeyReg("SKEY", "Login", "SKEY");
         }
         public static bool GetSitekey()
         {
             try
             {
                 Process startPr = new Process();
-                ProcessStartInfo startInfo2 = new ProcessStartInfo();
+                ProcessStartInfo startInfo = new ProcessStartInfo();
 
-                startInfo2.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "PrinterCounters.exe";
+                startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "PrinterCounters.exe";
                 // The machine name is passed quoted, and the helper is waited on for up to 20 s.
                 // True means the helper started, not that a key was stored.
-                startInfo2.Arguments = "_GetSitesKeys_ \"" + Environment.MachineName + "\"";
-                AddToLog("_GetSitesKeys_: " + startInfo2.FileName + " " + startInfo2.Arguments);
-                startPr.StartInfo = startInfo2;
+                startInfo.Arguments = "_GetSitesKeys_ \"" + Environment.MachineName + "\"";
+                AddToLog("_GetSitesKeys_: " + startInfo.FileName + " " + startInfo.Arguments);
+                startPr.StartInfo = startInfo;
                 startPr.Start();
                 startPr.WaitForExit(20000); //Wait a 20 second to finish
                 return true;
@@ -920,7 +914,7 @@ namespace PrinterCountersListener
             {
                 // Stops running PrintersInfo.exe instances first, then starts the helper with MAIL
                 // and waits up to 60 s.
-                PrinterCountersListener.Program.KillProc("PrintersInfo.exe", true);
+                KillProc("PrintersInfo.exe", true);
                 Process startPr = new Process();
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "PrinterCounters.exe";
@@ -940,7 +934,7 @@ namespace PrinterCountersListener
             }
         }
 
-        public static SRVHosts.Hosts APClntWS = null;
+        public static SRVHosts.Hosts HostsClient = null;
 
         private static void HttpsListening(string CurSite)
         {
@@ -958,11 +952,11 @@ namespace PrinterCountersListener
 
                 // A new Thread runs in the foreground by default, so it keeps the process alive.
                 // The process ends through Environment.Exit.
-                var thread2 = new ServerAliveThread(sSiteKey);
+                var serverAlive = new ServerAliveThread(sSiteKey);
                 try
                 {
-                    System.Threading.Thread t3 = new System.Threading.Thread(thread2.CheckServerAliveThread);
-                    t3.Start();
+                    System.Threading.Thread aliveThread = new System.Threading.Thread(serverAlive.CheckServerAliveThread);
+                    aliveThread.Start();
                 }
                 catch (Exception ee) { AddToLog(ee.StackTrace); }
 
@@ -1017,14 +1011,14 @@ namespace PrinterCountersListener
                     // are never disposed and last for the process lifetime.
                     var tableRefreshPrinter = new ListenChanges<bool>();
                     AddToLog("Listen to Path: RefreshPrinter/" + siteKey);
-                    var chatMessages = firebase
+                    var refreshPrinterEvents = firebase
                       .Child("RefreshPrinter/" + siteKey)
                       .AsObservable<bool>();
 
                     tableRefreshPrinter.SiteKey = siteKey;
                     tableRefreshPrinter.TableName = "RefreshPrinter";
 
-                    chatMessages.Subscribe(tableRefreshPrinter);
+                    refreshPrinterEvents.Subscribe(tableRefreshPrinter);
 
                     var firebase2 = new Firebase.FirebaseClient
                      (
@@ -1032,13 +1026,13 @@ namespace PrinterCountersListener
                      );
                     var tableUpdateClient = new ListenChanges<string>();
                     AddToLog("Listen to Path: UpdateClient/" + siteKey);
-                    var chatMessages2 = firebase2
+                    var updateClientEvents = firebase2
                       .Child("UpdateClient/" + siteKey)
                       .AsObservable<string>();
                     tableUpdateClient.SiteKey = siteKey;
                     tableUpdateClient.TableName = "UpdateClient";
 
-                    chatMessages2.Subscribe(tableUpdateClient);
+                    updateClientEvents.Subscribe(tableUpdateClient);
                 }
                 else AddToLog("Site is null!! Sites in Settings file!");
             }
@@ -1078,12 +1072,12 @@ namespace PrinterCountersListener
             }
         }
 
-        public static bool CheckUncekckServerAlive(string SitKey, string CheckServer)
+        public static bool CheckUncheckServerAlive(string SiteKey, string CheckServer)
         {
             AddToLog("CheckUncekckServerAlive");
             try
             {
-                string URL = Address("FunctionsURL", "https://counters-functions.example/") + CheckServer + "?SiteKey=" + SitKey;
+                string URL = Address("FunctionsURL", "https://counters-functions.example/") + CheckServer + "?SiteKey=" + SiteKey;
                 AddToLog(URL);
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(URL);
 
@@ -1096,7 +1090,7 @@ namespace PrinterCountersListener
                 }
 
                 request.Credentials = CredentialCache.DefaultCredentials;
-                WebResponse response = (HttpWebResponse)request.GetResponse();
+                WebResponse response = request.GetResponse();
 
                 string retMessage = CheckRetMessage(response);
                 System.Threading.Thread.Sleep(200);
@@ -1105,7 +1099,7 @@ namespace PrinterCountersListener
                 // "999", returns true.
                 if (retMessage == "ERROR")
                 {
-                    AddToLog(retMessage + ":" + SitKey);
+                    AddToLog(retMessage + ":" + SiteKey);
                     return false;
                 }
                 else
@@ -1138,7 +1132,7 @@ namespace PrinterCountersListener
                 {
                     if (Program.state == Program.State.Ready)
                     {
-                        if (Program.CheckUncekckServerAlive(sCurSiteKey, "CheckServerAlive"))
+                        if (Program.CheckUncheckServerAlive(sCurSiteKey, "CheckServerAlive"))
                             Program.state = Program.State.WriteToServer;
                         else
                         {
@@ -1155,9 +1149,9 @@ namespace PrinterCountersListener
             }
         }
 
-        internal static void SetSiteStatus(string v)
+        internal static void SetSiteStatus(string status)
         {
-            Cfginifile.WriteValue("Settings", "IsRestarted", v);
+            Cfginifile.WriteValue("Settings", "IsRestarted", status);
         }
 
         /// <summary>

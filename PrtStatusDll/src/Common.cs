@@ -25,13 +25,11 @@ namespace PrtStatusDll
 
             string sKey, sSection;
             string sVal;
-            FileInfo ff;
             var sBakLogFilename = "PrtStatus.log";
 
             sSection = "Common";
             sLogFile = "";
             sMyIniFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "prtstatus.ini");
-            ff = new FileInfo(sMyIniFile);
 
             IniFile ini = new IniFile(sMyIniFile);
             sKey = "Log";
@@ -127,8 +125,7 @@ namespace PrtStatusDll
         {
             try
             {
-                DateTime now = DateTime.Now;
-                string dString = now.ToString();
+                string dString = DateTime.Now.ToString();
                 if (bLog)
                 {
                     var sBakPath = $"{sLogFile}.bak";
